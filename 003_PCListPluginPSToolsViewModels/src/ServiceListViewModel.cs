@@ -154,10 +154,10 @@ public partial class ServiceListViewModel : ObservableObject
                 _ => string.Empty,
             };
             RawOutput = output;
-            if (LooksLikeFailure(output))
-                ErrorMessage = $"{actionLabel} failed: {output.Trim()}";
             SelectedService = null;
             await LoadAsync(ct);
+            if (LooksLikeFailure(output))
+                ErrorMessage = $"{actionLabel} failed: {output.Trim()}";
         }
         catch (Exception ex)
         {
