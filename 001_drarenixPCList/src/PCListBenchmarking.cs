@@ -62,7 +62,7 @@ internal static class PCListBenchmarking
                     duration.TotalMilliseconds,
                     "ms",
                     BenchmarkMetricKind.Duration,
-                    IsHigherBetter: false)
+                    HigherIsBetter: false)
             };
             // Caller metrics are copied after durationMs, so a caller entry with the same key
             // overrides the measured duration.
@@ -70,13 +70,13 @@ internal static class PCListBenchmarking
                 foreach (var kv in metrics) metricsDict[kv.Key] = kv.Value;
 
             var sample = new BenchmarkSample(
-                CapturedUtc: DateTime.UtcNow,
+                TimestampUtc: DateTime.UtcNow,
                 AppName: AppName,
                 AppVersion: "0.6.5",
                 BenchmarkName: benchmarkName,
                 WorkloadName: workloadName,
                 Result: result,
-                PrimaryMetric: "durationMs",
+                PrimaryMetricName: "durationMs",
                 Dimensions: dimensions ?? new Dictionary<string, string>(),
                 Metrics: metricsDict);
 
@@ -95,7 +95,7 @@ internal static class PCListBenchmarking
     /// <summary>
     /// Convenience: time a synchronous delegate and emit the standard
     /// benchmark sample on completion. Throws propagate to the caller after
-    /// the sample has been emitted (with <see cref="BenchmarkResult.Error"/>).
+    /// the sample has been emitted (with <see cref="BenchmarkResult.Failed"/>).
     /// </summary>
     internal static void Measure(string benchmarkName, string workloadName, Action action)
     {
@@ -109,7 +109,7 @@ internal static class PCListBenchmarking
         {
             // Only the result flag is set here; the rethrow preserves the original stack, and
             // finally still reports the failed run.
-            result = BenchmarkResult.Error;
+            result = BenchmarkResult.Failed;
             throw;
         }
         finally
@@ -133,7 +133,7 @@ internal static class PCListBenchmarking
         }
         catch
         {
-            result = BenchmarkResult.Error;
+            result = BenchmarkResult.Failed;
             throw;
         }
         finally

@@ -11,8 +11,12 @@ namespace drarenix.Tools {
 		/// </summary>
 		DeepTrace,
 		Trace,
+		Debug,
 		Normal,
+		Warning,
 		Error,
-		None
+		None,
+		DEBUG = Debug,
+		Warn = Warning
 	}
 }
