@@ -23,9 +23,14 @@ public static class DBBackup
         var timestamp = DateTime.Now.ToString("yyyy-MM-dd_HHmmss");
         var backupPath = Path.Combine(BackupFolder, $"settings_{timestamp}.db");
 
-        // Overwrites if a backup with the same timestamp already exists, which happens when two
-        // backups start within one second.
-        File.Copy(dbPath, backupPath, true);
+        // SQLite's backup copies what is still in the -wal file too. Overwrites if a backup with
+        // the same timestamp already exists, which happens when two backups start within one second.
+        using (var source = new SqliteConnection($"Data Source='{dbPath}';Pooling=False"))
+        using (var target = new SqliteConnection($"Data Source='{backupPath}';Pooling=False"))
+        {
+            source.Open();
+            source.BackupDatabase(target);
+        }
 
         var allBackups = GetBackups();
         // Backups are newest first, so skipping keepCount keeps the newest ones and deletes the

@@ -1,12 +1,4 @@
 using Microsoft.UI.Xaml;
-using drarenix.PCList.Modules.About;
-using drarenix.PCList.Modules.DefaultCredentials;
-using drarenix.PCList.Modules.OpenRemote;
-using drarenix.PCList.Modules.PortScanner;
-using drarenix.PCList.Modules.Scanner;
-using drarenix.PCList.Modules.Settings;
-using drarenix.PCList.Modules.Triggers;
-using drarenix.PCList.Modules.WBT;
 using System;
 using System.ComponentModel.Design;
 using System.IO;

@@ -9,9 +9,9 @@ namespace drarenix.PCList.Classes
 {
     public partial class DeviceGroup : ObservableObject
     {
-        [Key]
         [ObservableProperty]
-        private int dbid;
+        [property: Key]
+        private int dBID;
 
         [ObservableProperty]
         private string name = string.Empty;
@@ -72,6 +72,7 @@ namespace drarenix.PCList.Classes
                 return;
             }
 
+            _rulesCache.Clear();
             _store.LoadFromDB(q => q.OrderBy(g => g.Name));
         }
 

@@ -141,6 +141,7 @@ public static class DeviceListManager
 	{
 		if (!DBConn.Initialized) { Logger.Log("LoadFromDB skipped: database not initialized", LogLevel.Warn); return; }
 		var db = DBConn.CreateNew();
+		Devices.Clear();
 
 		var valuesByDevice = db.CustomPropertyValues
 			.AsNoTracking()
@@ -194,7 +195,7 @@ public static class DeviceListManager
 
 	private static NetworkDevice? FindTrackedDevice(NetworkDevice device)
 		=> Devices.FirstOrDefault(d => d.DBID == device.DBID)
-		   ?? Devices.FirstOrDefault(d => d.MACAddress == device.MACAddress);
+		   ?? Devices.FirstOrDefault(d => !string.IsNullOrEmpty(device.MACAddress) && d.MACAddress == device.MACAddress);
 
 	/// <summary>
 	/// Removes any other entries from <see cref="Devices"/> that represent the same physical host as
@@ -260,13 +261,14 @@ public static class DeviceListManager
 		bool sourceIpDerived = IPAddress.TryParse(source.Name, out _);
 		bool targetHasRealName = !string.IsNullOrWhiteSpace(target.Name) && !IPAddress.TryParse(target.Name, out _);
 		if (!sourceIpDerived || !targetHasRealName) target.Name = source.Name;
-		target.Description = source.Description;
+		if (!string.IsNullOrWhiteSpace(source.Description)) target.Description = source.Description;
 		target.IPAddress = source.IPAddress;
 		target.Status = source.Status;
-		target.FirstSeen = source.FirstSeen;
+		if (source.FirstSeen < target.FirstSeen) target.FirstSeen = source.FirstSeen;
 		target.LastSeen = source.LastSeen;
-		// A blank MAC or manufacturer does not erase known values. Unknown, Ping and Unknown below
-		// are treated as "not set" and leave the target's value alone.
+		// A blank description, MAC or manufacturer does not erase known values, and the earliest
+		// first-seen time is kept. Unknown, Ping and None below are treated as "not set" and leave
+		// the target's value alone.
 		if (!string.IsNullOrWhiteSpace(source.MACAddress))
 		{
 			target.MACAddress = source.MACAddress;
@@ -277,8 +279,8 @@ public static class DeviceListManager
 			target.Manufacturer = source.Manufacturer;
 			target.ManufacturerLastUpdated = source.ManufacturerLastUpdated;
 		}
-		if (source.DeviceType != DeviceType.Unknown) target.DeviceType = source.DeviceType;
-		if (source.AliveCheckMethod != AliveCheckMethod.Ping) target.AliveCheckMethod = source.AliveCheckMethod;
-		if (source.AccessTools != AccessTools.Unknown) target.AccessTools = source.AccessTools;
+		if (source.DeviceType != NetworkDeviceType.Unknown) target.DeviceType = source.DeviceType;
+		if (source.AliveCheckMethod != NetworkDeviceAliveCheck.Ping) target.AliveCheckMethod = source.AliveCheckMethod;
+		if (source.AccessTools != DeviceAccessTools.None) target.AccessTools = source.AccessTools;
 	}
 }

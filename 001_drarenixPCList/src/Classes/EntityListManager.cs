@@ -35,7 +35,8 @@ namespace drarenix.PCList.Classes
             if (order != null)
                 query = order(query);
 
-            // Appends without clearing, so calling this twice duplicates every row in the list.
+            // Replaces the list, so loading again (e.g. after a restore) leaves one copy of each row.
+            _items.Clear();
             foreach (var item in query)
                 _items.Add(item);
         }

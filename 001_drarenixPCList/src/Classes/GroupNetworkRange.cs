@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace drarenix.PCList.Classes
 {
     /// <summary>
@@ -9,6 +11,7 @@ namespace drarenix.PCList.Classes
         /// <summary>
         /// Primary key assigned by the database on insert.
         /// </summary>
+        [Key]
         public int DBID { get; set; }
         /// <summary>
         /// Ranges are replaced as a whole per group through SetNetworkRanges.

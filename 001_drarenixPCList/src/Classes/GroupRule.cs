@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace drarenix.PCList.Classes
 {
     /// <summary>
@@ -10,6 +12,7 @@ namespace drarenix.PCList.Classes
         /// Assigned by the database; SetRules always inserts fresh rows, so this changes on every
         /// save.
         /// </summary>
+        [Key]
         public int DBID { get; set; }
         /// <summary>
         /// Rules are read and replaced per GroupId; they are used only when the group is RuleBased.

@@ -56,10 +56,10 @@ public partial class NetworkDevice:ObservableObject
     /// Has no initializer, so it stays null until set, unlike the other string properties.
     /// </summary>
     [ObservableProperty]
-    public partial string DNSDomain { get; set; }
+    public partial string? DNSDomain { get; set; }
 
     [ObservableProperty]
-    public partial string SnmpCommunityOverride { get; set; }
+    public partial string? SnmpCommunityOverride { get; set; }
 
     [ObservableProperty]
     public partial string OpenPorts { get; set; } = string.Empty;

@@ -129,7 +129,7 @@ namespace drarenix.PCList.Classes
 			{
 				Timeout = TimeSpan.FromSeconds(5)
 			};
-			_cachePath = System.IO.Path.Combine(drarenix.Tools.StorageRoot, "oui_cache.json");
+			_cachePath = System.IO.Path.Combine(drarenix.PCList.Tools.StorageRoot, "oui_cache.json");
 		}
 	}
 
@@ -282,7 +282,7 @@ namespace drarenix.PCList.Classes
 							if (string.IsNullOrEmpty(mac) && options.Method.HasFlag(ScanMethod.Nbstat))
 							{
 								NbstatResult? nbstat = await DnsResolver.QueryNbstatAsync(capturedAddr, 1500);
-								mac = nbstat?.MacAddress ?? string.Empty;
+								mac = nbstat?.Mac ?? string.Empty;
 							}
 
 							// SNMP is only queried when a community string is set; its MAC fills a still-missing one.

@@ -72,7 +72,7 @@ internal static class PluginRefreshCoordinator
 
         // The device snapshot is taken once and shared by every plugin, so all plugins in this
         // round see the same device list.
-        List<PCList.PluginContract.DeviceInfo> devices = source
+        List<global::PCList.PluginContract.DeviceInfo> devices = source
             .Select(d => DeviceInfoMapper.ToPluginInfo(d))
             .ToList();
 
@@ -107,7 +107,7 @@ internal static class PluginRefreshCoordinator
     private static async Task RunPluginWithTimeoutAsync(
         IBackgroundRefreshPlugin plugin,
         IPluginHost host,
-        IReadOnlyList<PCList.PluginContract.DeviceInfo> devices,
+        IReadOnlyList<global::PCList.PluginContract.DeviceInfo> devices,
         CancellationToken ct)
     {
         using CancellationTokenSource timeoutCts = CancellationTokenSource.CreateLinkedTokenSource(ct);

@@ -58,7 +58,7 @@ namespace drarenix.PCList.Database.CompiledModels
             // value.
             var dataType = runtimeEntityType.AddProperty(
                 "DataType",
-                typeof(global::drarenix.PCList.Classes.CustomPropertyDataType),
+                typeof(global::PCList.PluginContract.CustomPropertyDataType),
                 propertyInfo: typeof(global::drarenix.PCList.Classes.CustomPropertyDefinition).GetProperty("DataType", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 fieldInfo: typeof(global::drarenix.PCList.Classes.CustomPropertyDefinition).GetField("<DataType>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField,
