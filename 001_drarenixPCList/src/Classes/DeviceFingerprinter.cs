@@ -27,9 +27,12 @@ public static class DeviceFingerprinter
     {
         NetworkDeviceType type = Classify(sysDescr, sysObjectId);
 
-        // The OUI is the first three bytes, "AA:BB:CC", of the MAC as the scanner formats it.
+        // The OUI is the first three bytes, "AA:BB:CC", of the MAC as the scanner formats it; a
+        // locally administered MAC (second bit of the first byte set) has no vendor to look up.
         string mac = device.MACAddress;
-        string vendor = mac.Length >= 8 && string.IsNullOrWhiteSpace(device.Manufacturer)
+        bool hasOui = mac.Length >= 8 && byte.TryParse(mac[..2], System.Globalization.NumberStyles.HexNumber, null, out byte first)
+            && (first & 0x02) == 0;
+        string vendor = hasOui && string.IsNullOrWhiteSpace(device.Manufacturer)
             ? await OuiOnlineLookup.LookupAsync(mac[..8])
             : string.Empty;
 
