@@ -97,7 +97,7 @@ public partial class MainWindow : Window
 		}
 
 		// Errors ANYWHERE (MVVM task callbacks, etc.) surface centrally instead of being swallowed per-view.
-		Tools.Logger.ErrorLogged += OnErrorLogged;
+		drarenix.Tools.Logger.ErrorLogged += OnErrorLogged;
 		PCList.Classes.AliveCheck.ProgressChanged += OnAliveCheckProgress;
 		PCList.Classes.AliveCheck.RoundCompleted += OnAliveCheckRoundCompleted;
 		UpdateChecker.Changed += OnUpdateCheckerChanged;
@@ -109,7 +109,7 @@ public partial class MainWindow : Window
 		// the (possibly hidden) MainWindow and everything it references alive for the rest of the process.
 		Closed += (_, _) =>
 		{
-			Tools.Logger.ErrorLogged -= OnErrorLogged;
+			drarenix.Tools.Logger.ErrorLogged -= OnErrorLogged;
 			PCList.Classes.AliveCheck.ProgressChanged -= OnAliveCheckProgress;
 			PCList.Classes.AliveCheck.RoundCompleted -= OnAliveCheckRoundCompleted;
 			UpdateChecker.Changed -= OnUpdateCheckerChanged;
@@ -270,13 +270,13 @@ public partial class MainWindow : Window
 				}
 				else
 				{
-					Tools.Monitoring.TrackWindow(navtag.Arguments);
+					drarenix.Tools.Monitoring.TrackWindow(navtag.Arguments);
 					contentFrame.Navigate(navtag.PageType, navtag.Arguments);
 				}
 			}
 			else if (tag is Type tagType)
 			{
-				Tools.Monitoring.TrackWindow(tagType.Name);
+				drarenix.Tools.Monitoring.TrackWindow(tagType.Name);
 				contentFrame.Navigate(tagType);
 			}
 		}

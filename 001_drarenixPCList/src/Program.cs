@@ -14,11 +14,11 @@ public static class Program
     {
         // Command-line arguments are applied before anything is logged, so the portable flag and
         // storage root written below already reflect them.
-        drarenix.Tools.Tools.ApplyCommandLineArgs(args);
-        App.EarlyLog($"=== PCList {(drarenix.Tools.Tools.IsPortable ? "Portable" : "Installer")} starting ===");
+        Tools.ApplyCommandLineArgs(args);
+        App.EarlyLog($"=== PCList {(Tools.IsPortable ? "Portable" : "Installer")} starting ===");
         App.EarlyLog("BaseDirectory: " + AppContext.BaseDirectory);
-        App.EarlyLog("StorageRoot: " + drarenix.Tools.Tools.StorageRoot);
-        App.EarlyLog($"IsPortable: {drarenix.Tools.Tools.IsPortable}");
+        App.EarlyLog("StorageRoot: " + Tools.StorageRoot);
+        App.EarlyLog($"IsPortable: {Tools.IsPortable}");
 
         // Everything from COM wrapper setup through the end of the message loop runs inside this
         // block, so a failure at any of these steps is logged and shown instead of ending the

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using drarenix.PCList.Classes;
-using drarenix.PCList.PluginContract;
+using PCList.PluginContract;
 using drarenix.PCList.Services;
 using drarenix.PCList.ViewModels;
 using Microsoft.UI.Xaml.Controls;
