@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json;
@@ -77,11 +78,20 @@ internal static class AppControlCenterClient {
         PropertyNamingPolicy = JsonNamingPolicy.CamelCase
     };
 
-    internal static async Task<T?> SendAsync<T>(HttpMethod method, string endpoint, object? payload = null) {
+    internal static Task<T?> SendAsync<T>(HttpMethod method, string endpoint, object? payload = null) {
         AppControlCenterConfiguration.RequireConfigured("AppControlCenter");
-        using var request = new HttpRequestMessage(method,
-            AppControlCenterConfiguration.BaseUrl.TrimEnd('/') + "/wp-json/appcontrolcenter/v1" + endpoint);
-        request.Headers.Add("X-ACC-Key", AppControlCenterConfiguration.ApiKey);
+        return SendAsync<T>(AppControlCenterConfiguration.BaseUrl, AppControlCenterConfiguration.ApiKey, method, endpoint, payload,
+            (status, _, message) => new HttpRequestException(message, null, status));
+    }
+
+    /// <summary>
+    /// The same request to a given site with a given key; <paramref name="refusal"/> makes the exception
+    /// for a non-2xx answer from its status, the error code of the body (if any) and the message.
+    /// </summary>
+    internal static async Task<T?> SendAsync<T>(string baseUrl, string? apiKey, HttpMethod method, string endpoint,
+        object? payload, Func<HttpStatusCode, string?, string, Exception> refusal) {
+        using var request = new HttpRequestMessage(method, baseUrl.TrimEnd('/') + "/wp-json/appcontrolcenter/v1" + endpoint);
+        request.Headers.Add("X-ACC-Key", apiKey);
         if (!string.IsNullOrEmpty(InstallTokenProvider.Current))
             request.Headers.Add("X-ACC-Install-Token", InstallTokenProvider.Current);
         request.Headers.Add("User-Agent", "AppControlCenterClient/1.0");
@@ -90,17 +100,19 @@ internal static class AppControlCenterClient {
 
         using var response = await Http.SendAsync(request);
         var content = await response.Content.ReadAsStringAsync();
-        if (!response.IsSuccessStatusCode)
-            throw new HttpRequestException($"API Error {(int)response.StatusCode}: {ErrorText(content)}", null, response.StatusCode);
+        if (!response.IsSuccessStatusCode) {
+            var code = ErrorCode(content);
+            throw refusal(response.StatusCode, code, $"API Error {(int)response.StatusCode}: {code ?? content}");
+        }
         // An empty success body (e.g. 204) reads as "nothing there".
         return string.IsNullOrEmpty(content) ? default : JsonSerializer.Deserialize<T>(content, JsonOptions);
     }
 
-    private static string ErrorText(string content) {
+    private static string? ErrorCode(string content) {
         try {
-            return JsonSerializer.Deserialize<ErrorBody>(content, JsonOptions)?.Error ?? content;
+            return JsonSerializer.Deserialize<ErrorBody>(content, JsonOptions)?.Error;
         } catch (JsonException) {
-            return content;
+            return null;
         }
     }
 

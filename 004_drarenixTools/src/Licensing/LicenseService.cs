@@ -52,7 +52,7 @@ public static class LicenseService
     public static TimeSpan ClockSkewTolerance { get; internal set; } = TimeSpan.FromHours(24);
 
     /// <summary>Die Lizenzspeicherung, über die der Lizenzdienst seinen Zustand sichert.</summary>
-    public static ILicenseStore? Store { get; internal set; } = null;
+    public static ILicenseStore? Store { get; set; } = null;
 
     /// <summary>
     /// Versetzt die statischen Felder des Dienstes in den Ausgangszustand und stellt die standardmäßigen
@@ -645,6 +645,13 @@ public static class LicenseService
         await _gate.WaitAsync();
         try
         {
+            // Right after start nothing may have loaded the stored licence yet.
+            if (!_stateLoaded)
+            {
+                try { _state = await store.LoadAsync(); }
+                catch (Exception ex) { Logger.Log($"[License] Failed to load persisted state before deactivation: {ex.Message}"); }
+                _stateLoaded = true;
+            }
             if (_state == null) return true;
             try
             {

@@ -5,4 +5,4 @@ namespace drarenix.Tools.Licensing;
 /// </summary>
 public sealed record StoreClaimResult(
     StoreClaimOutcome Outcome,
-    string? LicenseKey);
+    string? LicenseKey = null);
