@@ -3,7 +3,8 @@
 // X-ACC-Key header, issues install tokens (X-ACC-Install-Token), keeps what it receives in its data
 // folder and answers update info, notifications and the message of the day from data files there.
 // Settings: ApiKey (or PCLIST_ACC_API_KEY), DataFolder (default: data beside the program), urls
-// (default http://127.0.0.1:5080). Later routes go into their own Map... method below.
+// (default http://127.0.0.1:5080). Later routes go into their own Map... method below. Its licence
+// routes always refuse (MapLicenses).
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -46,6 +47,7 @@ public static class AppControlCenterStub
         MapTelemetry(api, data);
         MapAppInfo(api, data);
         MapReviews(api, app, data);
+        MapLicenses(api);
         return app;
     }
 
@@ -148,6 +150,20 @@ public static class AppControlCenterStub
             data.Read("reviews.json").Select(kv => kv.Value).FirstOrDefault(r => (string?)r?["id"] == id) is JsonNode review
                 ? Results.Json(review)
                 : Error(404, "review_not_found"));
+    }
+
+    /// <summary>
+    /// The licence server. It holds no licence, pool, offer or Store purchase, so every licence route
+    /// refuses: validation and the portable activation answer "not valid" with the reason, every other
+    /// route (activate, deactivate, portal, checkout, purchase options, Store claim, pools, recovery)
+    /// fails with 404 license_not_found. Nothing is ever licensed here.
+    /// </summary>
+    private static void MapLicenses(RouteGroupBuilder api)
+    {
+        var licenses = api.MapGroup("/licenses");
+        licenses.MapPost("/validate", () => Results.Json(new { valid = false, reason = "not_activated" }));
+        licenses.MapPost("/activate-portable", () => Results.Json(new { valid = false, reason = "license_not_found" }));
+        licenses.Map("/{**route}", () => Error(404, "license_not_found"));
     }
 }
 
