@@ -216,7 +216,7 @@ public static class PortableLicenseService
         string[]? cached = null;
         if (withinGrace)
         {
-            try { cached = JsonSerializer.Deserialize<string[]>(state.CachedAddOnsJson); }
+            try { cached = JsonSerializer.Deserialize<string[]>(state.CachedAddOnsJson ?? ""); }
             catch (JsonException) { }
         }
         Grant(cached != null, cached ?? []);
