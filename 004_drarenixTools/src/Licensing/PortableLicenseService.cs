@@ -66,6 +66,8 @@ public static class PortableLicenseService
                 return;
             }
 
+            // Without a configured server nothing is validated, so the cached add-ons are not used either.
+            AppControlCenterConfiguration.RequireConfigured("PortableLicenseService");
             LicenseStatusResult? result;
             try
             {
