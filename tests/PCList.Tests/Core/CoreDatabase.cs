@@ -41,6 +41,7 @@ public abstract class CoreDatabase : IAsyncLifetime
         CustomPropertyManager.Definitions.Clear();
         CredentialListManager.Credentials.Clear();
         AliveCheck.ActiveGroupId = null;
+        drarenix.Tools.Licensing.PortableLicenseService.Store = null;
         DBConn.Initialized = false;
         DBConn.DBPath = DefaultDBPath;
         SqliteConnection.ClearAllPools();

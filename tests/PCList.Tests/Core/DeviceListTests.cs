@@ -1,3 +1,4 @@
+using drarenix.PCList;
 using drarenix.PCList.Classes;
 using drarenix.PCList.Database;
 using Xunit;
@@ -37,6 +38,10 @@ public sealed class DeviceListTests : CoreDatabase
     [Fact]
     public async Task The_trial_limit_refuses_a_sixth_new_device_while_known_ones_still_update()
     {
+        // The licence as the program refreshes it: no key is stored, so the limit holds.
+        await PortableLicenseManager.InitializeAsync();
+        await LicenseState.RefreshAsync();
+        Assert.True(LicenseState.IsDeviceLimitActive);
         for (int i = 1; i <= 5; i++)
             Assert.Equal(AddDeviceResult.Success, AddDeviceOrUpdate(Device("d" + i, "127.0.2." + i)));
 
