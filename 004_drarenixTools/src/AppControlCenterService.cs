@@ -33,6 +33,18 @@ public static class AppControlCenterService {
             time_utc = DateTime.UtcNow,
         });
 
+    /// <summary>The notices App Control Center publishes for this app; throws when it can't be asked.</summary>
+    public static async Task<IReadOnlyList<AppNotificationItem>> GetNotificationsAsync() =>
+        await AppControlCenterClient.SendAsync<List<AppNotificationItem>>(HttpMethod.Get, "/notifications?app=" + AppQuery()) ?? [];
+
+    /// <summary>This app's message of the day, null when there is none; throws when it can't be asked.</summary>
+    public static async Task<string?> GetMessageOfTheDayAsync() =>
+        (await AppControlCenterClient.SendAsync<MessageOfTheDay>(HttpMethod.Get, "/motd?app=" + AppQuery()))?.Message;
+
+    private static string AppQuery() => Uri.EscapeDataString(AppControlCenterConfiguration.EventAppName ?? "");
+
+    private sealed record MessageOfTheDay(string? Message);
+
     /// <summary>
     /// Waits up to five seconds for sends still on their way; true when all of them arrived.
     /// </summary>

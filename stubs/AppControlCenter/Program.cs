@@ -46,6 +46,7 @@ public static class AppControlCenterStub
         MapTelemetry(api, data);
         MapAppInfo(api, data);
         MapReviews(api, app, data);
+        MapBugReports(api, data);
         return app;
     }
 
@@ -148,6 +149,23 @@ public static class AppControlCenterStub
             data.Read("reviews.json").Select(kv => kv.Value).FirstOrDefault(r => (string?)r?["id"] == id) is JsonNode review
                 ? Results.Json(review)
                 : Error(404, "review_not_found"));
+    }
+
+    /// <summary>A bug report needs a description; it is kept, with the log file's text when sent, in bug-reports.jsonl.</summary>
+    private static void MapBugReports(RouteGroupBuilder api, DataFolder data)
+    {
+        api.MapPost("/bug-reports", async (HttpRequest request) =>
+        {
+            var body = await request.ReadFromJsonAsync<JsonObject>();
+            if (body == null || string.IsNullOrWhiteSpace((string?)body["description"]))
+                return Error(400, "missing_description");
+            var id = Guid.NewGuid().ToString("N")[..12];
+            body["id"] = id;
+            body["install_token"] = (string?)request.Headers["X-ACC-Install-Token"];
+            body["received_utc"] = DateTime.UtcNow;
+            data.Append("bug-reports.jsonl", body);
+            return Results.Json(new { success = true, id });
+        });
     }
 }
 
