@@ -13,16 +13,16 @@ namespace drarenix.Tools
         {
             ArgumentNullException.ThrowIfNull(window, nameof(window));
 
-            // Only Store-signed packages ask for a review; sideloaded or dev builds return false
-            // without calling the Store. Package.Current requires a packaged app.
-            if (Package.Current.SignatureKind != PackageSignatureKind.Store)
-            {
-                Logger.Log("[StoreReview] Skipping RequestRateAndReviewAppAsync: package is not Store-signed.", LogLevel.DEBUG);
-                return false;
-            }
-
             try
             {
+                // Only Store-signed packages ask for a review; sideloaded or dev builds return false
+                // without calling the Store. Package.Current throws in an unpackaged app (caught below).
+                if (Package.Current.SignatureKind != PackageSignatureKind.Store)
+                {
+                    Logger.Log("[StoreReview] Skipping RequestRateAndReviewAppAsync: package is not Store-signed.", LogLevel.DEBUG);
+                    return false;
+                }
+
                 var storeContext = StoreContext.GetDefault();
 
                 var hwnd = WindowNative.GetWindowHandle(window);
