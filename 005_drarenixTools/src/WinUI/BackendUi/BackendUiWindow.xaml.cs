@@ -25,6 +25,7 @@ public sealed partial class BackendUiWindow : Window
         SyncGroupsPanel.DataContext = ViewModel.SyncGroups;
         StoragePanel.DataContext = ViewModel.Storage;
         SonstigesPanel.DataContext = ViewModel.Sonstiges;
+        ViewModel.Sonstiges.Owner = this;
     }
 
     /// <summary>
@@ -126,17 +127,17 @@ public sealed partial class BackendUiWindow : Window
         var choice = result switch
         {
             ContentDialogResult.Primary => StoreReviewPromptChoice.RateNow,
-            ContentDialogResult.Secondary => StoreReviewPromptChoice.RateLater,
-            _ => StoreReviewPromptChoice.DisableFuturePrompts
+            ContentDialogResult.Secondary => StoreReviewPromptChoice.Later,
+            _ => StoreReviewPromptChoice.NeverAskAgain
         };
 
-        // The choice is handed to the service in every case, not only RateNow, so RateLater and
+        // The choice is handed to the service in every case, not only RateNow, so Later and
         // the opt-out are recorded too; "opened" matters only for RateNow.
         bool opened = await StoreReviewService.HandlePromptChoiceAsync(choice);
         ViewModel.Sonstiges.ReportStatus(choice switch
         {
             StoreReviewPromptChoice.RateNow => opened ? "Store-Bewertungsseite geöffnet." : "Öffnen der Store-Bewertungsseite fehlgeschlagen.",
-            StoreReviewPromptChoice.DisableFuturePrompts => "Bewertungs-Dialog dauerhaft deaktiviert.",
+            StoreReviewPromptChoice.NeverAskAgain => "Bewertungs-Dialog dauerhaft deaktiviert.",
             _ => "Später erneut fragen."
         });
     }
