@@ -246,9 +246,10 @@ public partial class EditDeviceViewModel : ObservableObject
     public async Task SaveCustomPropertiesAsync(int deviceId)
     {
         // Every field is written, including empty ones, one awaited call at a time in definition
-        // order.
+        // order. Batch fields start empty, so there only the fields given a value are written.
         foreach (var field in CustomPropertyFields)
-            await CustomPropertyManager.SetValueAsync(deviceId, field.PropertyId, field.Value);
+            if (!IsMultiEdit || field.Value.Length > 0)
+                await CustomPropertyManager.SetValueAsync(deviceId, field.PropertyId, field.Value);
     }
 
     /// <summary>

@@ -1,0 +1,99 @@
+using drarenix.PCList.Classes;
+using drarenix.PCList.ViewModels;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+
+namespace drarenix.PCList.UI;
+
+/// <summary>
+/// Adds a device, edits one or batch-edits several: identity, type, alive check, access tools,
+/// custom properties per plugin and the device's event log.
+/// </summary>
+public sealed partial class EditDeviceDialog : ContentDialog
+{
+	// The devices edited; empty when a device is added.
+	private readonly IReadOnlyList<NetworkDevice> _devices;
+
+	public EditDeviceViewModel ViewModel { get; }
+
+	/// <summary>Adds a device.</summary>
+	public EditDeviceDialog() : this(new EditDeviceViewModel(), []) { }
+
+	/// <summary>Edits one device, or several at once (only the fields changed are applied).</summary>
+	public EditDeviceDialog(IReadOnlyList<NetworkDevice> devices)
+		: this(devices.Count == 1 ? new EditDeviceViewModel(devices[0]) : new EditDeviceViewModel(devices), devices) { }
+
+	private EditDeviceDialog(EditDeviceViewModel viewModel, IReadOnlyList<NetworkDevice> devices)
+	{
+		ViewModel = viewModel;
+		_devices = devices;
+		this.InitializeComponent();
+		this.Title = viewModel.DialogTitle;
+		// Filled here, before the bindings start, so the current type is selected.
+		cmbDeviceType.ItemsSource = viewModel.DeviceTypes;
+		cmbDeviceType.SelectedIndex = Array.IndexOf(viewModel.DeviceTypes, viewModel.DeviceType);
+	}
+
+	public static string ResultGlyph(bool success) => success ? "\uE73E" : "\uE783";
+
+	/// <summary>
+	/// Shows the dialog and stores what is saved. Returns false when it was cancelled or the
+	/// device limit refused a new device.
+	/// </summary>
+	public async Task<bool> ShowAndSaveAsync()
+	{
+		if (await ShowAsync() != ContentDialogResult.Primary) return false;
+		if (await SaveAsync(ViewModel, _devices) != DeviceListManager.AddDeviceResult.TrialLimitReached) return true;
+
+		await new ContentDialog
+		{
+			Title = "Device limit reached",
+			Content = $"Without a licence PCList keeps up to {LicenseState.TrialDeviceLimit} devices.",
+			CloseButtonText = "OK",
+			XamlRoot = XamlRoot
+		}.ShowAsync();
+		return false;
+	}
+
+	/// <summary>
+	/// Stores the devices of a saved view model through DeviceListManager, then their custom
+	/// values: the new device (or the known one it matches), the edited one, or each of a batch.
+	/// </summary>
+	internal static async Task<DeviceListManager.AddDeviceResult> SaveAsync(EditDeviceViewModel viewModel, IReadOnlyList<NetworkDevice> devices)
+	{
+		if (viewModel.IsMultiEdit)
+		{
+			foreach (var device in devices)
+			{
+				await DeviceListManager.UpdateDeviceAsync(device);
+				await viewModel.SaveCustomPropertiesAsync(device.DBID);
+			}
+			return DeviceListManager.AddDeviceResult.Updated;
+		}
+
+		var saved = viewModel.PendingPropertySave!;
+		var result = DeviceListManager.AddDeviceResult.Updated;
+		if (devices.Count == 0)
+			result = DeviceListManager.AddDeviceOrUpdate(saved, out saved, "manual");
+		else
+			await DeviceListManager.UpdateDeviceAsync(saved);
+		if (result != DeviceListManager.AddDeviceResult.TrialLimitReached)
+			await viewModel.SaveCustomPropertiesAsync(saved.DBID);
+		return result;
+	}
+
+	private void cmbDeviceType_SelectionChanged(object sender, SelectionChangedEventArgs e)
+	{
+		if (cmbDeviceType.SelectedIndex >= 0)
+			ViewModel.DeviceType = ViewModel.DeviceTypes[cmbDeviceType.SelectedIndex];
+	}
+
+	/// <summary>
+	/// Keeps the dialog open while a single device has no name.
+	/// </summary>
+	private void OnPrimaryButtonClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
+	{
+		args.Cancel = !ViewModel.TrySave();
+		if (args.Cancel) txtName.Focus(FocusState.Programmatic);
+	}
+}
