@@ -5,7 +5,6 @@ using System;
 using System.Threading.Tasks;
 using Windows.ApplicationModel.DataTransfer;
 using drarenix.PCList.ViewModels;
-using drarenix.Tools.App.Backend;
 using AppLicenseService = drarenix.Tools.Licensing.LicenseService;
 using SharedLicenseStatusViewModel = drarenix.Tools.Licensing.LicenseStatusViewModel;
 using drarenix.Tools.WinUI.BackendUi;
@@ -58,7 +57,7 @@ public sealed partial class SettingsPage : Page
             ShowSessionTrialModeButton = false,
             StoreStatusProvider = GetStoreLicenseStatus,
             StoreLicenseActiveProvider = () => !AppLicenseService.LicensesDisabledForSession && (LicenseState.IsPackagedPurchased || LicenseState.IsStoreSubscriptionLicensed),
-            EffectiveLicenseProvider = () => !AppLicenseService.LicensesDisabledForSession && (LicenseState.IsPackagedPurchased || LicenseState.IsStoreSubscriptionLicensed || LicenseState.IsWebsiteLicensed),
+            EffectiveLicenseProvider = () => !AppLicenseService.LicensesDisabledForSession && (LicenseState.IsPackagedPurchased || LicenseState.IsStoreSubscriptionLicensed || LicenseState.IsWebsiteLicensed || LicenseState.IsPortableLicensed || LicenseState.IsSubscriptionLicensed),
             RefreshHostLicenseStatusAsync = ViewModel.RefreshAfterSharedLicensePanelChangedAsync,
             LicenseChangedAsync = ViewModel.RefreshAfterSharedLicensePanelChangedAsync,
             OpenUrlAsync = Loc.Url.OpenUrlAsync,

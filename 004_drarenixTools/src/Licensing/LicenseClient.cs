@@ -63,6 +63,14 @@ internal sealed class LicenseClient(string baseUrl, string? apiKey)
     public Task<GeneratedLicenseKeyResult?> GeneratePortableKeyFromPoolAsync(string poolToken)
         => Post<GeneratedLicenseKeyResult>("/pool/generate-key", new { pool_token = poolToken });
 
+    /// <summary>Withdraws a key issued from the pool (its server id).</summary>
+    public Task RevokePoolKeyAsync(string poolToken, int keyId)
+        => Post<JsonElement>("/pool/revoke-key", new { pool_token = poolToken, key_id = keyId });
+
+    /// <summary>Withdraws a key issued from the pool and issues a new one in its place.</summary>
+    public Task<GeneratedLicenseKeyResult?> ReplacePoolKeyAsync(string poolToken, int keyId)
+        => Post<GeneratedLicenseKeyResult>("/pool/replace-key", new { pool_token = poolToken, key_id = keyId });
+
     public Task RequestRecoveryAsync(string email)
         => Post<JsonElement>("/recovery", new { email });
 

@@ -41,6 +41,9 @@ public static class LicenseService
         => _stateLoaded && !string.IsNullOrWhiteSpace(_state?.PoolToken) && _state.PoolEmailVerified;
     public static bool HasPortableLicensePoolToken
         => _stateLoaded && !string.IsNullOrWhiteSpace(_state?.PoolToken);
+    /// <summary>Aus dem Pool dieses Geräts erzeugte Portable-Schlüssel mit ihrer Server-ID.</summary>
+    public static IReadOnlyDictionary<string, int> IssuedPortableKeyIds
+        => _stateLoaded && _state != null ? _state.IssuedPortableKeyIds : new Dictionary<string, int>();
 
     /// <summary>Zeitabstand, nach dem sich die App erneut beim Server rückbestätigt.</summary>
     public static TimeSpan RevalidationInterval { get; internal set; } = TimeSpan.Zero;
@@ -990,6 +993,65 @@ public static class LicenseService
             SetState(LicenseCheckState.Unlicensed);
             Logger.Log("[License] Portable license cleared locally after manager revoke.");
             return true;
+        }
+        finally
+        {
+            _gate.Release();
+        }
+    }
+
+    /// <summary>
+    /// Zieht einen aus dem Pool erzeugten Portable-Schlüssel (Server-ID <paramref name="keyId"/>) beim Server zurück.
+    /// Gibt <c>false</c> zurück, wenn kein Pool besteht oder der Server ablehnt.
+    /// </summary>
+    public static Task<bool> RevokePortableKeyAsync(int keyId) => ChangeIssuedPortableKeyAsync(keyId, "revoke", async (client, token) =>
+    {
+        await client.RevokePoolKeyAsync(token, keyId);
+        return true;
+    }, false);
+
+    /// <summary>
+    /// Ersetzt einen aus dem Pool erzeugten Portable-Schlüssel durch einen neuen und gibt diesen zurück;
+    /// <c>null</c>, wenn kein Pool besteht oder der Server ablehnt.
+    /// </summary>
+    public static Task<string?> ReplacePortableKeyAsync(int keyId) => ChangeIssuedPortableKeyAsync(keyId, "replace", async (client, token) =>
+    {
+        var result = await client.ReplacePoolKeyAsync(token, keyId);
+        var key = ExtractGeneratedLicenseKey(result);
+        if (string.IsNullOrWhiteSpace(key)) return null;
+        if (result!.Id > 0) _state!.IssuedPortableKeyIds[key.Trim()] = result.Id;
+        return key.Trim();
+    }, (string?)null);
+
+    /// <summary>
+    /// Runs a pool call for an issued key under the gate; once the server accepted it, the old key id is
+    /// dropped from the state and the state saved. A refusal or failure is logged and gives
+    /// <paramref name="failed"/>.
+    /// </summary>
+    static async Task<T> ChangeIssuedPortableKeyAsync<T>(int keyId, string operation, Func<LicenseClient, string, Task<T>> call, T failed)
+    {
+        RequireConfigured();
+        var store = RequireStore();
+        await InstallTokenProvider.EnsureAsync();
+        await _gate.WaitAsync();
+        try
+        {
+            var state = await LoadStateForMutationAsync(store);
+            if (string.IsNullOrWhiteSpace(state.PoolToken))
+            {
+                Logger.Log($"[License] Portable key {operation} skipped: no license pool on this device.");
+                return failed;
+            }
+            var result = await call(new LicenseClient(BaseUrl, ApiKey), state.PoolToken);
+            foreach (var issued in state.IssuedPortableKeyIds.Where(pair => pair.Value == keyId).Select(pair => pair.Key).ToList())
+                state.IssuedPortableKeyIds.Remove(issued);
+            await SaveQuietAsync(store, state);
+            return result;
+        }
+        catch (Exception ex)
+        {
+            Logger.Log($"[License] Portable key {operation} failed: {ex.Message}");
+            return failed;
         }
         finally
         {
