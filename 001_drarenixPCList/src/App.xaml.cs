@@ -8,9 +8,15 @@ namespace drarenix.PCList;
 public partial class App : Application
 {
     /// <summary>
-    /// The running application, typed, so callers reach <see cref="MainWindow"/>.
+    /// The running application, typed, so callers reach <see cref="MainWindow"/>; null until it is
+    /// created, so code run without it (settings loaded in tests) does not ask the Windows App Runtime.
     /// </summary>
-    public static new App Current => (App)Application.Current;
+    public static new App Current { get; private set; } = null!;
+
+    public App()
+    {
+        Current = this;
+    }
 
     /// <summary>
     /// The main window once it is created; null before.

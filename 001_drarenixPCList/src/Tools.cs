@@ -102,7 +102,7 @@ namespace drarenix.PCList
         {
             // Does nothing if the window or its content is not created yet, so the theme must be
             // reapplied once content exists.
-            if (App.Current.MainWindow?.Content is not FrameworkElement root) return;
+            if (App.Current?.MainWindow?.Content is not FrameworkElement root) return;
 
             // Any value outside Dark and Light, including out-of-range casts, falls back to the
             // system default theme.
