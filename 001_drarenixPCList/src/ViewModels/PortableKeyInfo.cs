@@ -3,7 +3,6 @@
 /// the server's id, the key and the user's note on it. In the global namespace, where the page's
 /// generated bindings look for it.
 /// </summary>
-[Microsoft.UI.Xaml.Data.Bindable]
 public sealed class PortableKeyInfo
 {
     public int Id { get; init; }
