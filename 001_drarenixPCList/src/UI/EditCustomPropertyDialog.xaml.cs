@@ -16,6 +16,7 @@ public sealed partial class EditCustomPropertyDialog : ContentDialog
     {
         ViewModel = viewModel;
         InitializeComponent();
+        Title = viewModel.DialogTitle;
     }
 
     /// <summary>Shows the editor over the main window; true when it was saved.</summary>
