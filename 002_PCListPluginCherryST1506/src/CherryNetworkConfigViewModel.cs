@@ -83,7 +83,7 @@ namespace PCList.Plugin.CherryST1506
             catch (CherryApiException ex)
             {
                 StatusText = "";
-                ErrorMessage = ex.ApiError;
+                ErrorMessage = CherryErrors.Translate(ex.ApiError);
             }
             catch (Exception ex)
             {

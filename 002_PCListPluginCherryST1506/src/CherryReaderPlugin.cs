@@ -75,7 +75,7 @@ public sealed class CherryReaderPlugin : IContextMenuPlugin, IBackgroundRefreshP
             var raw = device.CustomProperties.GetValueOrDefault(DetectedProperty);
             // A missing or unrecognised value counts as not detected.
             var detected = string.Equals(raw, "true", StringComparison.OrdinalIgnoreCase);
-            return selectedOption == "Detected" ? detected : !detected;
+            return selectedOption == "All" || (selectedOption == "Detected" ? detected : !detected);
         }
     }
 
@@ -141,10 +141,10 @@ public sealed class CherryReaderPlugin : IContextMenuPlugin, IBackgroundRefreshP
             // A reply with an empty version string also counts as not detected.
             return !string.IsNullOrEmpty(response.ApiVersion);
         }
-        catch
+        catch when (!ct.IsCancellationRequested)
         {
-            // The catch-all also swallows cancellation. During background refresh, a cancelled
-            // probe is therefore stored as not detected.
+            // A cancelled probe says nothing about the device: its error propagates, so a
+            // cancelled background refresh stores no flag.
             return false;
         }
     }
@@ -445,8 +445,8 @@ public sealed class CherryReaderPlugin : IContextMenuPlugin, IBackgroundRefreshP
                     $"Cherry ST-1506: {Interlocked.Increment(ref processed)}/{knownDevices.Count}");
             }
         });
-        await Task.WhenAll(tasks);
-        await host.ShowBackgroundHintAsync(null);   // clear the progress hint
+        try { await Task.WhenAll(tasks); }
+        finally { await host.ShowBackgroundHintAsync(null); }   // clear the progress hint, also when cancelled
         host.Log("Cherry ST-1506 background refresh completed.");
     }
 
