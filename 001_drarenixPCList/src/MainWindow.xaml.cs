@@ -9,12 +9,6 @@ using drarenix.Tools;
 
 namespace drarenix.PCList;
 
-/// <summary>
-/// Describes one navigation target; a null PageType exits the application and a PageType of Uri
-/// launches Arguments as an absolute URI.
-/// </summary>
-public record NavItemData(Type PageType, bool IsRootPage, string Arguments);
-
 public partial class MainWindow : Window
 {
 	#region eventhandling

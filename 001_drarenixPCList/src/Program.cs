@@ -37,7 +37,7 @@ public static class Program
                 var context = new Microsoft.UI.Dispatching.DispatcherQueueSynchronizationContext(
                     Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread());
                 SynchronizationContext.SetSynchronizationContext(context);
-                _ = new App();
+                new App();
             });
             App.EarlyLog("Application exited normally");
             // Exit code 0 for a normal shutdown, 1 for a caught startup failure.
@@ -55,7 +55,7 @@ public static class Program
     /// A raw Win32 message box with no owner window is used because the XAML runtime may not be
     /// running when this is reached.
     /// </summary>
-    private static void ShowError(string message)
+    internal static void ShowError(string message)
     {
         const uint MB_OK = 0x00000000;
         const uint MB_ICONERROR = 0x00000010;

@@ -205,7 +205,16 @@ internal sealed class GroupTabsController
             XamlRoot = _xamlRoot()
         };
         var confirmResult = await confirm.ShowAsync();
-        if (confirmResult == ContentDialogResult.Primary)
-            DeviceGroupManager.RemoveGroup(group);
+        if (confirmResult != ContentDialogResult.Primary)
+            return;
+
+        DeviceGroupManager.RemoveGroup(group);
+        // A deleted active group hands the selection back to "All"; the tabs are rebuilt without it.
+        if (_viewModel.SelectedGroupId == group.DBID)
+        {
+            _viewModel.SelectedGroupId = null;
+            AliveCheck.ActiveGroupId = null;
+        }
+        Build();
     }
 }

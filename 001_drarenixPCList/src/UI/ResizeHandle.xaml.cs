@@ -2,7 +2,6 @@ using System.IO;
 using System.Runtime.InteropServices.WindowsRuntime;
 using drarenix.PCList.Classes;
 using Microsoft.UI.Input;
-using Microsoft.UI.Input.InputProcessing;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;

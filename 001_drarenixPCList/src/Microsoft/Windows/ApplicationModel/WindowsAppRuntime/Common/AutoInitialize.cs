@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 
 namespace Microsoft.Windows.ApplicationModel.WindowsAppRuntime.Common
 {
@@ -24,6 +25,16 @@ namespace Microsoft.Windows.ApplicationModel.WindowsAppRuntime.Common
 
 namespace Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS
 {
+    /// <summary>
+    /// The runtime's export that loading it needs; the SDK's own copy of these classes is turned
+    /// off in PCList.csproj, so this one is declared here.
+    /// </summary>
+    internal static class NativeMethods
+    {
+        [DllImport("Microsoft.WindowsAppRuntime.dll", CharSet = CharSet.Unicode, ExactSpelling = true)]
+        internal static extern int WindowsAppRuntime_EnsureIsLoaded();
+    }
+
     /// <summary>
     /// Separate class in another namespace; the module initializer above reaches it only through
     /// this internal call.
