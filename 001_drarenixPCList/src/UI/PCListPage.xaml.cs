@@ -277,6 +277,9 @@ public sealed partial class PCListPage : Page
         {
             Logger.Logexception(ex, "Restoring the backup failed");
         }
+        // The restored groups may lack the selected one: the list starts again at "All".
+        ViewModel.SelectedGroupId = null;
+        AliveCheck.ActiveGroupId = null;
         _groupTabs.Build();
     }
 
