@@ -65,7 +65,7 @@ public partial class MainWindow : Window
 				{
 					Icon=new SymbolIcon(Symbol.Setting),
 					Content="Settings",
-					Tag=new NavItemData(typeof(UI.SettingsPage),false,""),
+					Tag=new NavItemData(typeof(UI.SettingsPage),false,"SETTINGS"),
 					},
 		});
 
@@ -135,7 +135,11 @@ public partial class MainWindow : Window
 	}
 
 	private void btnUpdateAvailable_Click(object sender, RoutedEventArgs e)
-		=> contentFrame.Navigate(typeof(UI.SettingsPage));
+	{
+		// The Settings item is selected as well, so the navigation shows the page the button opened.
+		nvTopLevelNav.SelectedItem = navlist.Last();
+		contentFrame.Navigate(typeof(UI.SettingsPage));
+	}
 
 	// Die Custom-Title-Bar ist Ziehbereich; damit Klicks den Update-Button
 	// erreichen, wird sein Bereich als Passthrough-Region angelegt.
