@@ -42,6 +42,9 @@ public sealed partial class PCListPage : Page
         Loaded += (_, _) => UpdateDeviceCount();
     }
 
+    /// <summary>The selected devices, for the commands on them.</summary>
+    private List<NetworkDevice> SelectedDevices() => lvDevices.SelectedItems.OfType<NetworkDevice>().ToList();
+
     private void UpdateDeviceCount() =>
         MainWindow?.SetDeviceCount(ViewModel.Devices.Count, DeviceListManager.Devices.Count);
 
@@ -220,7 +223,7 @@ public sealed partial class PCListPage : Page
 
     private async void btnDelete_Click(object sender, RoutedEventArgs e)
     {
-        var selected = lvDevices.SelectedItems.OfType<NetworkDevice>().ToList();
+        var selected = SelectedDevices();
         if (selected.Count == 0) return;
 
         var confirm = new ContentDialog
@@ -295,7 +298,7 @@ public sealed partial class PCListPage : Page
     {
         if ((args.OriginalSource as FrameworkElement)?.DataContext is NetworkDevice clicked && !lvDevices.SelectedItems.Contains(clicked))
             lvDevices.SelectedItem = clicked;
-        var devices = lvDevices.SelectedItems.OfType<NetworkDevice>().ToList();
+        var devices = SelectedDevices();
         if (devices.Count == 0) return;
 
         var menu = new MenuFlyout();
