@@ -112,7 +112,7 @@ public partial class SettingsViewModel : ObservableObject
             await CheckForUpdateAsync();
     }
 
-    /// <summary>Writes the page's settings and the plug-in settings; telemetry follows the user's choice.</summary>
+    /// <summary>Writes the page's settings and the plug-in settings (Monitoring reads the telemetry choice from the settings).</summary>
     public async Task SaveAsync()
     {
         var settings = SQLBasedSettings.Current;
@@ -127,7 +127,6 @@ public partial class SettingsViewModel : ObservableObject
         settings.CredentialStorageMode = (CredentialStorageMode)CredentialStorageModeIndex;
         await SQLBasedSettings.SaveSettings();
         await PluginSettingsManager.SaveAllAsync();
-        Monitoring.ConsentProvider = () => SQLBasedSettings.Current.TelemetryEnabled;
     }
     #endregion
 

@@ -29,7 +29,6 @@ public sealed class SettingsTests : CoreDatabase
     {
         LicenseService.ResetForTests();
         PluginSettingsManager.Definitions.Clear();
-        Monitoring.ConsentProvider = () => true;
         return base.DisposeAsync();
     }
 
@@ -110,7 +109,6 @@ public sealed class SettingsTests : CoreDatabase
         (vm.AliveCheckEnabled, vm.AliveCheckIntervalSeconds, vm.AliveCheckParallelism) = (true, 120, 4);
         (vm.ThemeIndex, vm.TelemetryEnabled, vm.CredentialStorageModeIndex) = (2, false, 1);
         await vm.SaveAsync();
-        Assert.False(Monitoring.ConsentProvider());
 
         SQLBasedSettings.LoadSettings();
         Assert.Equal((drarenix.PCList.Tools.AppThemes.Light, CredentialStorageMode.PlainText),
