@@ -17,9 +17,10 @@ public partial class App : Application
     private readonly CancellationTokenSource _shutdown = new();
 
     /// <summary>
-    /// The running application, typed, so callers reach <see cref="MainWindow"/>.
+    /// The running application, typed, so callers reach <see cref="MainWindow"/>; null until it is
+    /// created, so code run without it (settings loaded in tests) does not ask the Windows App Runtime.
     /// </summary>
-    public static new App Current => (App)Application.Current;
+    public static new App Current { get; private set; } = null!;
 
     /// <summary>
     /// The main window once it is created; null before.
@@ -33,6 +34,7 @@ public partial class App : Application
 
     public App()
     {
+        Current = this;
         InitializeComponent();
     }
 
