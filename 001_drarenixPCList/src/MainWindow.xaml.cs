@@ -9,12 +9,6 @@ using drarenix.Tools;
 
 namespace drarenix.PCList;
 
-/// <summary>
-/// Describes one navigation target; a null PageType exits the application and a PageType of Uri
-/// launches Arguments as an absolute URI.
-/// </summary>
-public record NavItemData(Type PageType, bool IsRootPage, string Arguments);
-
 public partial class MainWindow : Window
 {
 	#region eventhandling
@@ -71,7 +65,7 @@ public partial class MainWindow : Window
 				{
 					Icon=new SymbolIcon(Symbol.Setting),
 					Content="Settings",
-					Tag=new NavItemData(typeof(UI.SettingsPage),false,""),
+					Tag=new NavItemData(typeof(UI.SettingsPage),false,"SETTINGS"),
 					},
 		});
 
@@ -141,7 +135,11 @@ public partial class MainWindow : Window
 	}
 
 	private void btnUpdateAvailable_Click(object sender, RoutedEventArgs e)
-		=> contentFrame.Navigate(typeof(UI.SettingsPage));
+	{
+		// The Settings item is selected as well, so the navigation shows the page the button opened.
+		nvTopLevelNav.SelectedItem = navlist.Last();
+		contentFrame.Navigate(typeof(UI.SettingsPage));
+	}
 
 	// Die Custom-Title-Bar ist Ziehbereich; damit Klicks den Update-Button
 	// erreichen, wird sein Bereich als Passthrough-Region angelegt.

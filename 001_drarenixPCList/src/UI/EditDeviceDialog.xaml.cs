@@ -16,43 +16,35 @@ public sealed partial class EditDeviceDialog : ContentDialog
 
 	public EditDeviceViewModel ViewModel { get; }
 
-	/// <summary>Adds a device.</summary>
-	public EditDeviceDialog() : this(new EditDeviceViewModel(), []) { }
-
-	/// <summary>Edits one device, or several at once (only the fields changed are applied).</summary>
+	/// <summary>
+	/// Adds a device when none is given, edits one, or several at once (only the fields changed
+	/// are applied).
+	/// </summary>
 	public EditDeviceDialog(IReadOnlyList<NetworkDevice> devices)
-		: this(devices.Count == 1 ? new EditDeviceViewModel(devices[0]) : new EditDeviceViewModel(devices), devices) { }
-
-	private EditDeviceDialog(EditDeviceViewModel viewModel, IReadOnlyList<NetworkDevice> devices)
 	{
-		ViewModel = viewModel;
+		ViewModel = devices.Count switch
+		{
+			0 => new EditDeviceViewModel(),
+			1 => new EditDeviceViewModel(devices[0]),
+			_ => new EditDeviceViewModel(devices)
+		};
 		_devices = devices;
 		this.InitializeComponent();
-		this.Title = viewModel.DialogTitle;
+		this.Title = ViewModel.DialogTitle;
 		// Filled here, before the bindings start, so the current type is selected.
-		cmbDeviceType.ItemsSource = viewModel.DeviceTypes;
-		cmbDeviceType.SelectedIndex = Array.IndexOf(viewModel.DeviceTypes, viewModel.DeviceType);
+		cmbDeviceType.ItemsSource = ViewModel.DeviceTypes;
+		cmbDeviceType.SelectedIndex = Array.IndexOf(ViewModel.DeviceTypes, ViewModel.DeviceType);
 	}
 
 	public static string ResultGlyph(bool success) => success ? "\uE73E" : "\uE783";
 
 	/// <summary>
-	/// Shows the dialog and stores what is saved. Returns false when it was cancelled or the
-	/// device limit refused a new device.
+	/// Shows the dialog and stores what is saved; null when it was cancelled.
 	/// </summary>
-	public async Task<bool> ShowAndSaveAsync()
+	public async Task<DeviceListManager.AddDeviceResult?> ShowAndSaveAsync()
 	{
-		if (await ShowAsync() != ContentDialogResult.Primary) return false;
-		if (await SaveAsync(ViewModel, _devices) != DeviceListManager.AddDeviceResult.TrialLimitReached) return true;
-
-		await new ContentDialog
-		{
-			Title = "Device limit reached",
-			Content = $"Without a licence PCList keeps up to {LicenseState.TrialDeviceLimit} devices.",
-			CloseButtonText = "OK",
-			XamlRoot = XamlRoot
-		}.ShowAsync();
-		return false;
+		if (await ShowAsync() != ContentDialogResult.Primary) return null;
+		return await SaveAsync(ViewModel, _devices);
 	}
 
 	/// <summary>
