@@ -30,6 +30,8 @@ public sealed partial class CredentialPage : Page
 		ViewModel.Cleanup();
 	}
 
+	public static string TypeText(CredentialTypes type) => type.ToString();
+
 	private void lvCredentials_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		=> btnEdit.IsEnabled = btnDelete.IsEnabled = Selected is not null;
 
