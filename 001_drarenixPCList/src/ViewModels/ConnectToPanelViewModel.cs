@@ -355,7 +355,7 @@ public partial class ConnectToPanelViewModel : ObservableObject
     var target = port.HasValue ? $"{ip}:{port}" : ip;
     var args   = $"/v:{target}";
     if (width.HasValue && height.HasValue) args += $" /w:{width} /h:{height}";
-    Process.Start(new ProcessStartInfo("mstsc.exe", args) { UseShellExecute = true });
+    StartProcess(new ProcessStartInfo("mstsc.exe", args) { UseShellExecute = true });
     return Task.CompletedTask;
   }
 
@@ -369,29 +369,29 @@ public partial class ConnectToPanelViewModel : ObservableObject
       var quoted  = $"\"{userAt.Replace("\"", string.Empty)}\"";
       var target  = port.HasValue ? $"{quoted} -p {port}" : quoted;
       var session = BuildSessionLabel(name, ip, username);
-      RdpTabManager.Instance.AddProcessSession(session, new ProcessStartInfo("conhost.exe", $"cmd.exe /k ssh {target}") { UseShellExecute = true });
+      AddProcessTab(session, new ProcessStartInfo("conhost.exe", $"cmd.exe /k ssh {target}") { UseShellExecute = true });
       return;
     }
 
     var user = !string.IsNullOrWhiteSpace(username) ? $"{username}@{ip}" : ip;
     var uri  = port.HasValue ? $"ssh://{user}:{port}" : $"ssh://{user}";
-    _ = Windows.System.Launcher.LaunchUriAsync(new Uri(uri));
+    LaunchUri(uri);
   }
 
-  private static void LaunchVNC(string ip, int? port, string username, string? password)
+  private void LaunchVNC(string ip, int? port, string username, string? password)
   {
     var target = port.HasValue ? $"{ip}:{port}" : ip;
     var uri = !string.IsNullOrWhiteSpace(username)
              ? (!string.IsNullOrWhiteSpace(password) ? $"vnc://{username}:{password}@{target}" : $"vnc://{username}@{target}")
              : $"vnc://{target}";
-    _ = Windows.System.Launcher.LaunchUriAsync(new Uri(uri));
+    LaunchUri(uri);
   }
 
-  private static void LaunchWeb(string ip, int? port, bool useHttps)
+  private void LaunchWeb(string ip, int? port, bool useHttps)
   {
     var scheme = useHttps ? "https" : "http";
     var uri    = port.HasValue ? $"{scheme}://{ip}:{port}" : $"{scheme}://{ip}";
-    _ = Windows.System.Launcher.LaunchUriAsync(new Uri(uri));
+    LaunchUri(uri);
   }
 
   private void LaunchPSRemote(string name, string ip, int? port, string username, string? domain)
@@ -409,12 +409,22 @@ public partial class ConnectToPanelViewModel : ObservableObject
     if (UseRdpTabView)
     {
       var session = BuildSessionLabel(name, ip, username);
-      RdpTabManager.Instance.AddProcessSession(session, new ProcessStartInfo("conhost.exe", $"powershell.exe {args}") { UseShellExecute = true });
+      AddProcessTab(session, new ProcessStartInfo("conhost.exe", $"powershell.exe {args}") { UseShellExecute = true });
       return;
     }
 
-    Process.Start(new ProcessStartInfo("powershell.exe", args) { UseShellExecute = true });
+    StartProcess(new ProcessStartInfo("powershell.exe", args) { UseShellExecute = true });
   }
+
+  // --- Launch ---
+  // Every connection ends in a started program, a URI for its protocol handler, or a session in
+  // RdpTabManager's window.
+  protected virtual void StartProcess(ProcessStartInfo psi) => Process.Start(psi);
+
+  protected virtual void LaunchUri(string uri) => _ = Windows.System.Launcher.LaunchUriAsync(new Uri(uri));
+
+  protected virtual void AddProcessTab(string label, ProcessStartInfo psi) =>
+    RdpTabManager.Instance.AddProcessSession(label, psi);
 
   // --- Helpers ---
   private static string QuotePowerShell(string value) =>
@@ -448,3 +458,12 @@ public partial class ConnectToPanelViewModel : ObservableObject
     return protocol == "tcp" ? new UnknownOpenPortItem(port, protocol) : null;
   }
 }
+
+/// <summary>One connection type of the panel; IsDetected says whether the device reports that tool.</summary>
+public sealed record ConnectionTypeItem(string Label, bool IsDetected, int DefaultPort);
+
+/// <summary>One credentials choice: none, a stored credential, or manual entry (IsAdhoc).</summary>
+public sealed record CredentialOption(string Name, NetworkDeviceCredentials? Credential, bool IsAdhoc);
+
+/// <summary>An open port of the device that no recognised service claims.</summary>
+public sealed record UnknownOpenPortItem(int Port, string Protocol);
