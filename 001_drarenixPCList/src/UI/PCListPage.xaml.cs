@@ -221,6 +221,13 @@ public sealed partial class PCListPage : Page
         _groupTabs.Build();
     }
 
+    private async void btnConnect_Click(object sender, RoutedEventArgs e)
+    {
+        var selected = SelectedDevices();
+        if (selected.Count == 0) return;
+        await new ConnectToPanel(selected) { XamlRoot = XamlRoot }.ShowAsync();
+    }
+
     private async void btnDelete_Click(object sender, RoutedEventArgs e)
     {
         var selected = SelectedDevices();
