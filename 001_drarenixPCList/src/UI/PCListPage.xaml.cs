@@ -127,8 +127,10 @@ public sealed partial class PCListPage : Page
             _columns.ApplyWidths(row);
     }
 
+    /// <summary>The custom-property columns' names, laid out as the rows' cells.</summary>
     private void UpdateCustomHeader() =>
-        txtCustomHeader.Text = string.Join(" | ", DeviceListExporter.CreateColumns([]).Select(c => c.Header));
+        ctlCustomHeader.Values = CustomPropertyManager.Definitions.ToDictionary(d => d.DBID,
+            d => string.IsNullOrWhiteSpace(d.DisplayName) ? d.Name : d.DisplayName);
 
     #endregion
 
@@ -149,13 +151,6 @@ public sealed partial class PCListPage : Page
 
     public static string ResponseText(double? milliseconds) =>
         milliseconds.HasValue ? $"{milliseconds.Value:F0} ms" : string.Empty;
-
-    /// <summary>The device's values of the export's custom-property columns, in their order.</summary>
-    public static string CustomPropertyText(Dictionary<int, string> values)
-    {
-        var device = new NetworkDevice { CustomPropertyValues = values };
-        return string.Join(" | ", DeviceListExporter.CreateColumns([]).Select(c => c.GetValue(device)));
-    }
 
     #endregion
 
@@ -180,6 +175,31 @@ public sealed partial class PCListPage : Page
     #endregion
 
     #region commands
+
+    private async void btnAddDevice_Click(object sender, RoutedEventArgs e) => await EditDevicesAsync([]);
+
+    private async void lvDevices_DoubleTapped(object sender, DoubleTappedRoutedEventArgs e)
+    {
+        if ((e.OriginalSource as FrameworkElement)?.DataContext is NetworkDevice device)
+            await EditDevicesAsync([device]);
+    }
+
+    /// <summary>Adds a device (none given), edits one or batch-edits several.</summary>
+    private async Task EditDevicesAsync(List<NetworkDevice> devices)
+    {
+        var dialog = new EditDeviceDialog(devices) { XamlRoot = XamlRoot };
+        try
+        {
+            if (await dialog.ShowAndSaveAsync() == DeviceListManager.AddDeviceResult.TrialLimitReached)
+                MainWindow?.ShowError($"Trial limit of {LicenseState.TrialDeviceLimit} devices reached: the device was not added.");
+        }
+        catch (Exception ex)
+        {
+            Logger.Logexception(ex, "Saving the device failed");
+        }
+        // Edited fields may change which rule-based group a device belongs to.
+        ViewModel.ForceRefresh();
+    }
 
     private async void btnScan_Click(object sender, RoutedEventArgs e)
     {
@@ -309,6 +329,9 @@ public sealed partial class PCListPage : Page
         if (devices.Count == 0) return;
 
         var menu = new MenuFlyout();
+        var edit = new MenuFlyoutItem { Text = devices.Count == 1 ? "Edit" : "Batch edit", Icon = new SymbolIcon(Symbol.Edit) };
+        edit.Click += async (_, _) => await EditDevicesAsync(devices);
+        menu.Items.Add(edit);
         foreach (var plugin in PluginLoader.ContextMenuPlugins.Where(p => PluginLoader.IsPluginEnabled(p.Id)))
         {
             var infos = devices.Select(d => d.ToPluginInfo()).Where(plugin.CanExecute).ToList();
@@ -335,7 +358,7 @@ public sealed partial class PCListPage : Page
             }
             menu.Items.Add(sub);
         }
-        if (menu.Items.Count == 0) return;
+        if (menu.Items.Count > 1) menu.Items.Insert(1, new MenuFlyoutSeparator());
 
         if (args.TryGetPosition(lvDevices, out var point)) menu.ShowAt(lvDevices, point);
         else menu.ShowAt(lvDevices);
