@@ -5,6 +5,7 @@ using drarenix.PCList.Classes;
 using drarenix.PCList.Database;
 using drarenix.PCList.Plugins;
 using drarenix.Tools;
+using drarenix.Tools.StoreReview;
 
 namespace drarenix.PCList;
 
@@ -75,6 +76,12 @@ public partial class App : Application
             var window = new MainWindow();
             MainWindow = window;
             window.Closed += (_, _) => Shutdown();
+            // Store reviews open the Store's own dialog, which only an installed (packaged) copy has.
+            if (!Tools.IsPortable)
+            {
+                StoreReviewConfiguration.StoreDisplayName = "Microsoft Store";
+                StoreReviewConfiguration.OpenReviewPage = () => StoreReviewHelper.RequestRateAndReviewAsync(window);
+            }
             Tools.ApplyTheme(SQLBasedSettings.Current.GenRequestedTheme);
             window.InitializeNavigation();
             // Plug-in hosts show their dialogs on the window's XamlRoot, which exists once the
@@ -117,6 +124,7 @@ public partial class App : Application
         AppControlCenterConfiguration.EventAppName = "PCList";
         InstallTokenProvider.Store = new InstallTokenStore();
         drarenix.Tools.Licensing.LicenseService.Store = new drarenix.Tools.Licensing.LicenseStore();
+        StoreReviewService.StateStore = new StoreReviewStateStore();
 
         await DBConn.Setup();
         LoadData();
