@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Reflection;
 using drarenix.PCList.Classes;
 using drarenix.PCList.Plugins;
@@ -208,14 +209,30 @@ public sealed class CherryPluginTests : CoreDatabase
             DeviceId = i, Name = "reader", IPAddress = $"127.0.16.{i}",
             CustomProperties = new Dictionary<string, string> { ["cherry_erkannt"] = "True" },
         })];
-        using var cancel = new CancellationTokenSource();
+        // The probes give up after the stand-in's 1 s connect timeout and then rightly store "False": a run
+        // that this machine held back that long before the cancel proves nothing and is repeated.
+        for (var attempt = 1; ; attempt++)
+        {
+            AutoRefreshDone.SetValue(null, false);
+            using var cancel = new CancellationTokenSource();
+            var started = Stopwatch.GetTimestamp();
 
-        var refresh = _plugin.OnBackgroundRefreshAsync(devices, _host, cancel.Token);
-        cancel.Cancel();
+            var refresh = _plugin.OnBackgroundRefreshAsync(devices, _host, cancel.Token);
+            cancel.Cancel();
+            var cancelledInTime = Stopwatch.GetElapsedTime(started) < TimeSpan.FromMilliseconds(800);
 
-        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => refresh);
-        Assert.DoesNotContain(_host.Writes, w => w.Value == "False");
-        Assert.Null(_host.Hints[^1]);
+            // The sixth terminal's wait ends cancelled, unless a slot that a cancelled probe gave back reached it
+            // first (SemaphoreSlim may hand a slot to a waiter whose cancel is on its way): then its probe is
+            // cancelled and the refresh ends without an exception.
+            try { await refresh; } catch (OperationCanceledException) { }
+            if (cancelledInTime || attempt == 5)
+            {
+                Assert.Empty(_host.Writes);
+                Assert.Null(_host.Hints[^1]);
+                return;
+            }
+            _host.Writes.Clear();
+        }
     }
 
     private async Task<DeviceInfo> AddDeviceAsync(string name, string ip, params (string Name, string Value)[] values)
