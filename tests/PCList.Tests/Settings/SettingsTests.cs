@@ -29,6 +29,9 @@ public sealed class SettingsTests : CoreDatabase
     {
         LicenseService.ResetForTests();
         PluginSettingsManager.Definitions.Clear();
+        // The export's toasts would otherwise expire during a later test.
+        foreach (var toast in ToastNotificationService.Current)
+            ToastNotificationService.Dismiss(toast.Id);
         return base.DisposeAsync();
     }
 

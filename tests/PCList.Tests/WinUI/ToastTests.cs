@@ -26,13 +26,14 @@ public sealed class ToastTests : IDisposable
     [Fact]
     public async Task A_posted_toast_expires_after_its_lifetime_and_another_is_dismissed()
     {
-        var changes = 0;
-        Action counted = () => Interlocked.Increment(ref changes);
-        ToastNotificationService.ToastsChanged += counted;
+        // What the toasts were at each change, taken as it is raised: the expiry timer starts after the post's.
+        var changes = new System.Collections.Concurrent.ConcurrentQueue<IReadOnlyList<ToastEntry>>();
+        Action recorded = () => changes.Enqueue(ToastNotificationService.Current);
+        ToastNotificationService.ToastsChanged += recorded;
         try
         {
             var expiring = ToastNotificationService.Post("Background error", "disk full", ToastSeverity.Error);
-            Assert.Contains(expiring, ToastNotificationService.Current);
+            Assert.Contains(expiring, changes.First());
             Assert.Equal(TimeSpan.FromMilliseconds(200), expiring.AutoExpire);
             Assert.True(await GoneAsync(expiring));
 
@@ -40,11 +41,11 @@ public sealed class ToastTests : IDisposable
             var dismissed = ToastNotificationService.Post("Saved", "", ToastSeverity.Success);
             ToastNotificationService.Dismiss(dismissed.Id);
             Assert.DoesNotContain(dismissed, ToastNotificationService.Current);
-            Assert.Equal(4, changes);
+            Assert.Equal(4, changes.Count);
         }
         finally
         {
-            ToastNotificationService.ToastsChanged -= counted;
+            ToastNotificationService.ToastsChanged -= recorded;
         }
     }
 
