@@ -97,8 +97,8 @@ public sealed class AliveCheckAndScanTests : CoreDatabase
     [Fact]
     public async Task A_scan_of_a_loopback_range_adds_each_answering_address_once_with_what_SNMP_tells()
     {
-        var listener = StartWebServer();
         using var agent = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.4.3"), 161));
+        var listener = StartWebServer();
         var snmp = AnswerSnmpAsync(agent);
         try
         {
