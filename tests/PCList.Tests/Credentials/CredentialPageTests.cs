@@ -23,13 +23,14 @@ public sealed class CredentialPageTests : CoreDatabase
     [Fact]
     public void Credentials_are_added_edited_searched_and_deleted_through_the_page()
     {
-        // DPAPI (the default mode) is Windows-only; the plain mode stores the password as entered.
-        SQLBasedSettings.Current.CredentialStorageMode = CredentialStorageMode.PlainText;
+        // DPAPI (the default mode) exists on Windows only; elsewhere the plain mode stores the password as entered.
+        bool dpapi = OperatingSystem.IsWindows();
+        SQLBasedSettings.Current.CredentialStorageMode = dpapi ? CredentialStorageMode.DpapiUser : CredentialStorageMode.PlainText;
         var page = new CredentialViewModel();
         AddCredential(Saved(new EditCredentialViewModel { Name = " web ", Username = "admin", Password = "pw1", Domain = "LAB", CredentialType = "Other" }).Result!);
         AddCredential(Saved(new EditCredentialViewModel { Name = "db", Username = "sa" }).Result!);
         Assert.Equal(["db", "web"], page.FilteredCredentials.Select(c => c.Name));
-        Assert.Equal("pw1", DBConn.CreateNew().Credentials.Single(c => c.Name == "web").Password);
+        Assert.Equal(dpapi, DBConn.CreateNew().Credentials.Single(c => c.Name == "web").Password != "pw1");
 
         page.SearchText = "lab";
         var web = Assert.Single(page.FilteredCredentials);
