@@ -1,6 +1,6 @@
 using System.Text.Json.Nodes;
 using drarenix.Tools;
-using drarenix.Tools.About;
+using drarenix.Tools.BackendUi;
 using drarenix.Tools.Sync;
 using drarenix.Tools.Update;
 using Microsoft.Data.Sqlite;
@@ -29,7 +29,8 @@ public sealed class AboutAndUpdateTests
             }
             var before = new FileInfo(db).Length;
 
-            var vm = new StorageInfoViewModel(new AboutDialogOptions());
+            // The backend window's storage tab.
+            var vm = new BackendUiViewModel().Storage;
             await vm.RefreshAsync();
             Assert.Equal(settings, vm.SettingsFolderPath);
             Assert.Equal(db, vm.DatabaseFilePath);
@@ -47,14 +48,6 @@ public sealed class AboutAndUpdateTests
             Directory.Delete(settings, true);
         }
     }
-
-    [Theory]
-    [InlineData(0, "0 B")]
-    [InlineData(1536, "1.5 KiB")]
-    [InlineData(4L * 1024 * 1024, "4 MiB")]
-    [InlineData(-2048, "-2 KiB")]
-    public void BytesToHumanReadable_uses_binary_units(long bytes, string expected) =>
-        Assert.Equal(expected, bytes.BytesToHumanReadable());
 
     [Fact]
     public async Task UpdateCheckViewModel_reports_a_newer_version_the_backend_lists_and_none_when_current()

@@ -88,25 +88,6 @@ public sealed class BackendUiTests
     }
 
     [Fact]
-    public async Task Storage_refresh_measures_the_settings_folder()
-    {
-        var settings = Path.Combine(Path.GetTempPath(), "backendui-" + Guid.NewGuid().ToString("N"));
-        Logger.LogFolder = Path.Combine(settings, "logs");
-        try
-        {
-            Logger.Log("started");
-            var storage = new BackendUiViewModel().Storage;
-            await storage.RefreshAsync();
-            Assert.EndsWith("(1 file)", storage.SettingsFolderSizeText);
-        }
-        finally
-        {
-            Logger.LogFolder = null;
-            Directory.Delete(settings, true);
-        }
-    }
-
-    [Fact]
     public async Task Sonstiges_fetches_the_message_of_the_day_update_info_and_notifications()
     {
         await using var acc = await AppControlCenterStubHost.StartAsync();
