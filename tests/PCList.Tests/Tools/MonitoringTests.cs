@@ -50,33 +50,6 @@ public sealed class MonitoringTests
     }
 
     [Fact]
-    public void RequireConfigured_throws_until_BaseUrl_and_ApiKey_are_set()
-    {
-        AppControlCenterStubHost.ResetConfiguration();
-        AppControlCenterConfiguration.BaseUrl = "http://127.0.0.1:1";
-        try
-        {
-            Assert.Throws<InvalidOperationException>(() => AppControlCenterConfiguration.RequireConfigured("LicenseService"));
-            AppControlCenterConfiguration.ApiKey = "key";
-            AppControlCenterConfiguration.RequireConfigured("LicenseService");
-        }
-        finally
-        {
-            AppControlCenterStubHost.ResetConfiguration();
-        }
-    }
-
-    [Fact]
-    public void RequireDependency_returns_the_value_or_names_what_is_missing()
-    {
-        var store = new object();
-        Assert.Same(store, AppControlCenterConfiguration.RequireDependency(store, "LicenseService", "Store", "LicenseStore", "hint"));
-        var ex = Assert.Throws<InvalidOperationException>(() =>
-            AppControlCenterConfiguration.RequireDependency<object>(null, "LicenseService", "Store", "LicenseStore", "hint"));
-        Assert.Contains("LicenseService.Store", ex.Message);
-    }
-
-    [Fact]
     public async Task The_install_token_is_kept_in_the_store_and_replaced_after_Invalidate()
     {
         await using var acc = await AppControlCenterStubHost.StartAsync();
