@@ -26,7 +26,7 @@ public static class SubnetMath
     public static IPAddress GetRangeEnd(IPAddress address, IPAddress mask)
         => FromUInt32((ToUInt32(address) | ~ToUInt32(mask)) - 1);
 
-    private static uint ToUInt32(IPAddress ip)
+    internal static uint ToUInt32(IPAddress ip)
         => System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(ip.GetAddressBytes());
 
     private static IPAddress FromUInt32(uint value)

@@ -1,4 +1,3 @@
-using System.Buffers.Binary;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.IO;
@@ -106,7 +105,7 @@ public partial class PCListViewModel : ObservableObject
 
     private static uint? ToNumber(string? address) =>
         IPAddress.TryParse(address, out var ip) && ip.AddressFamily == AddressFamily.InterNetwork
-            ? BinaryPrimitives.ReadUInt32BigEndian(ip.GetAddressBytes())
+            ? SubnetMath.ToUInt32(ip)
             : null;
 
     /// <summary>
