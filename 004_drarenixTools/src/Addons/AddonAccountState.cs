@@ -1,8 +1,7 @@
 namespace drarenix.Tools.Addons;
 
 /// <summary>
-/// The add-on account this installation uses (saved as JSON by the add-on store).
+/// The add-on account state that the add-on store keeps as JSON; nothing in the build reads a field of it.
 /// </summary>
 public sealed class AddonAccountState {
-	public string AccountKey { get; set; } = "";
 }
