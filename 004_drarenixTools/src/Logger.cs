@@ -44,6 +44,15 @@ public static class Logger {
 
     public static void Logexception(string info, Exception ex) => Logexception(ex, info);
 
+    /// <summary>The log's text, read while lines may still be appended to it; null without a log file.</summary>
+    public static string? ReadLogFile() {
+        var path = LogFilePath;
+        if (path == null || !File.Exists(path))
+            return null;
+        using var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+        return reader.ReadToEnd();
+    }
+
     private static void Write(string message, LogLevel level) {
         if (level < MinimumLevel || level == LogLevel.None)
             return;

@@ -55,7 +55,7 @@ public sealed class BugReportViewModel : INotifyPropertyChanged
         try
         {
             AppControlCenterConfiguration.RequireConfigured("BugReport");
-            var logFile = IncludeLogFile ? await ReadLogFileAsync() : null;
+            var logFile = IncludeLogFile ? Logger.ReadLogFile() : null;
             await InstallTokenProvider.EnsureAsync();
             await AppControlCenterClient.SendAsync<JsonElement>(HttpMethod.Post, "/bug-reports", new
             {
@@ -72,16 +72,6 @@ public sealed class BugReportViewModel : INotifyPropertyChanged
             Logger.Log("Bug report not sent: " + ex.Message, LogLevel.Normal);
             StatusMessage = "Senden fehlgeschlagen: " + ex.Message;
         }
-    }
-
-    /// <summary>The log's text, read while the logger may still append to it; null without a log file.</summary>
-    private static async Task<string?> ReadLogFileAsync()
-    {
-        var path = Logger.LogFilePath;
-        if (path == null || !File.Exists(path))
-            return null;
-        using var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
-        return await reader.ReadToEndAsync();
     }
 
     private void SetField<T>(ref T field, T value, [CallerMemberName] string? propertyName = null)

@@ -98,17 +98,15 @@ public sealed class LoggingSectionViewModel : BackendSectionViewModel
 
     public void Refresh()
     {
-        var path = Logger.LogFilePath;
-        if (path == null || !File.Exists(path))
+        if (Logger.ReadLogFile() is not string log)
         {
             LogText = "";
             Status = "Keine Logdatei.";
             return;
         }
-        using var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
-        var lines = reader.ReadToEnd().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+        var lines = log.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
         LogText = string.Join(Environment.NewLine, lines.TakeLast(ShownLines));
-        Status = path;
+        Status = Logger.LogFilePath!;
     }
 
     public void OpenLogFolder()
