@@ -23,7 +23,6 @@ public sealed class LicenseStatusViewModel : INotifyPropertyChanged
     private bool _isWebsiteLicensed;
     private bool _canManageSubscription;
     private string _effectiveStatus = "";
-    private bool _isEffectivelyLicensed;
     private string _licenseKeyInput = "";
     private IReadOnlyList<PurchaseOption> _purchaseOptions = [];
     private bool _isBusy;
@@ -67,7 +66,6 @@ public sealed class LicenseStatusViewModel : INotifyPropertyChanged
     public bool CanManageSubscription { get => _canManageSubscription; private set => SetField(ref _canManageSubscription, value); }
     /// <summary>Texts EffectiveLicensed or EffectiveUnlicensed.</summary>
     public string EffectiveStatus { get => _effectiveStatus; private set => SetField(ref _effectiveStatus, value); }
-    public bool IsEffectivelyLicensed { get => _isEffectivelyLicensed; private set => SetField(ref _isEffectivelyLicensed, value); }
     /// <summary>The key typed for <see cref="ActivateAsync"/> (two-way).</summary>
     public string LicenseKeyInput { get => _licenseKeyInput; set => SetField(ref _licenseKeyInput, value ?? ""); }
     /// <summary>Offers of the website, each bought with <see cref="BuyAsync"/>.</summary>
@@ -230,8 +228,8 @@ public sealed class LicenseStatusViewModel : INotifyPropertyChanged
         }.Where(part => part.Length > 0));
         CanManageSubscription = IsWebsiteLicensed
             && string.Equals(license?.LicenseType, "subscription", StringComparison.OrdinalIgnoreCase);
-        IsEffectivelyLicensed = EffectiveLicenseProvider?.Invoke() ?? IsWebsiteLicensed;
-        EffectiveStatus = Texts[IsEffectivelyLicensed ? "EffectiveLicensed" : "EffectiveUnlicensed"];
+        var effectivelyLicensed = EffectiveLicenseProvider?.Invoke() ?? IsWebsiteLicensed;
+        EffectiveStatus = Texts[effectivelyLicensed ? "EffectiveLicensed" : "EffectiveUnlicensed"];
     }
 
     private async Task OpenUrl(string url)
