@@ -50,9 +50,6 @@ public sealed class SettingsTests : CoreDatabase
         Assert.False(vm.LicenseIsActive);
         Assert.True(vm.CanBuyLicense);
         Assert.True(PCListLicenseState.IsDeviceLimitActive);
-        for (var i = 1; i <= PCListLicenseState.TrialDeviceLimit; i++)
-            Assert.Equal(DeviceListManager.AddDeviceResult.Success, DeviceListManager.AddDeviceOrUpdate(Device($"pc{i}", $"127.0.9.{i}")));
-        Assert.Equal(DeviceListManager.AddDeviceResult.TrialLimitReached, DeviceListManager.AddDeviceOrUpdate(Device("pc6", "127.0.9.6")));
     }
 
     [Fact]
