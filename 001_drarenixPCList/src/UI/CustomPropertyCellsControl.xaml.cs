@@ -26,7 +26,7 @@ public sealed partial class CustomPropertyCellsControl : UserControl
 		this.InitializeComponent();
 	}
 
-	private void ShowValues()
+	internal void ShowValues()
 	{
 		CellsPanel.Children.Clear();
 		foreach (var def in CustomPropertyManager.Definitions

@@ -39,6 +39,7 @@ public sealed partial class PCListPage : Page
         // The page is kept (NavigationCacheMode), so it follows these for the program's lifetime.
         PluginLoader.PluginAvailabilityChanged += OnPluginAvailabilityChanged;
         CustomPropertyManager.Definitions.CollectionChanged += (_, _) => UpdateCustomHeader();
+        CustomPropertyManager.DefinitionUpdated += UpdateCustomHeader;
         Loaded += (_, _) => UpdateDeviceCount();
     }
 
@@ -127,10 +128,14 @@ public sealed partial class PCListPage : Page
             _columns.ApplyWidths(row);
     }
 
-    /// <summary>The custom-property columns' names, laid out as the rows' cells.</summary>
-    private void UpdateCustomHeader() =>
+    /// <summary>The custom-property columns' names, laid out as the rows' cells, which are laid out again.</summary>
+    private void UpdateCustomHeader()
+    {
         ctlCustomHeader.Values = CustomPropertyManager.Definitions.ToDictionary(d => d.DBID,
             d => string.IsNullOrWhiteSpace(d.DisplayName) ? d.Name : d.DisplayName);
+        foreach (var cells in _rowGrids.SelectMany(row => row.Children.OfType<CustomPropertyCellsControl>()))
+            cells.ShowValues();
+    }
 
     #endregion
 
