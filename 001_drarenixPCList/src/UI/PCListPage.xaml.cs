@@ -161,13 +161,17 @@ public sealed partial class PCListPage : Page
 
     #region filters
 
-    /// <summary>One combo box per plug-in filter; its first option shows every device.</summary>
+    /// <summary>
+    /// One combo box per plug-in filter, showing the option the list is filtered by; its first
+    /// option shows every device.
+    /// </summary>
     private void BuildFilters()
     {
         pnlFilters.Children.Clear();
         foreach (var filter in PluginLoader.DeviceFilters)
         {
-            var combo = new ComboBox { PlaceholderText = filter.DisplayName, ItemsSource = filter.Options.ToList(), MinWidth = 140 };
+            var options = filter.Options.ToList();
+            var combo = new ComboBox { PlaceholderText = filter.DisplayName, ItemsSource = options, SelectedIndex = options.IndexOf(ViewModel.GetFilterOption(filter)!), MinWidth = 140 };
             ToolTipService.SetToolTip(combo, filter.DisplayName);
             combo.SelectionChanged += (_, _) =>
             {

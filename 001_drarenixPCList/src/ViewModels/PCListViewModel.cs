@@ -53,6 +53,9 @@ public partial class PCListViewModel : ObservableObject
         Refresh();
     }
 
+    /// <summary>The option selected for a plug-in filter; null when none was.</summary>
+    public string? GetFilterOption(IDeviceFilter filter) => _filterOptions.GetValueOrDefault(filter.FilterId);
+
     private void Refresh()
     {
         Func<NetworkDevice, bool> inGroup = GroupFilter();
