@@ -382,7 +382,7 @@ public partial class ConnectToPanelViewModel : ObservableObject
   {
     var target = port.HasValue ? $"{ip}:{port}" : ip;
     var uri = !string.IsNullOrWhiteSpace(username)
-             ? (!string.IsNullOrWhiteSpace(password) ? $"vnc://{username}:{password}@{target}" : $"vnc://{username}@{target}")
+             ? (!string.IsNullOrWhiteSpace(password) ? $"vnc://{Uri.EscapeDataString(username)}:{Uri.EscapeDataString(password)}@{target}" : $"vnc://{Uri.EscapeDataString(username)}@{target}")
              : $"vnc://{target}";
     LaunchUri(uri);
   }

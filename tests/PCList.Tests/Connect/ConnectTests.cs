@@ -143,14 +143,16 @@ public sealed class ConnectTests : CoreDatabase
         SQLBasedSettings.Current.CredentialStorageMode = CredentialStorageMode.PlainText;
         var vm = Panel(Device("srv", "10.0.0.5"));
         vm.SelectedConnectionIndex = Vnc;
-        EnterManually(vm, "viewer", "pw");
+        EnterManually(vm, "viewer", "p@ss:w/rd#1");
         vm.SaveCredential = true;
         vm.SaveCredentialName = " lab ";
         await vm.ConnectAsync();
-        Assert.Equal("vnc://viewer:pw@10.0.0.5", Assert.Single(vm.Launched));
+        // User and password are escaped, so the URI parses and keeps them.
+        Assert.Equal("vnc://viewer:p%40ss%3Aw%2Frd%231@10.0.0.5", Assert.Single(vm.Launched));
+        Assert.Equal("viewer:p@ss:w/rd#1", Uri.UnescapeDataString(new Uri(vm.Launched[0]).UserInfo));
         LoadFromDB();
         var saved = Assert.Single(Credentials);
-        Assert.Equal(("lab", "viewer", "pw", CredentialTypes.Other), (saved.Name, saved.Username, saved.Password, saved.CredentialType));
+        Assert.Equal(("lab", "viewer", "p@ss:w/rd#1", CredentialTypes.Other), (saved.Name, saved.Username, saved.Password, saved.CredentialType));
 
         // Leaving manual entry drops the save request.
         vm = Panel(Device("srv", "10.0.0.5"));
