@@ -45,7 +45,8 @@ public static class CredentialListManager
     }
 
     /// <summary>
-    /// Saves an edited credential of the list and stamps its LastChange.
+    /// Saves an edited credential of the list and stamps its LastChange; the list reports it as
+    /// replaced, so views filter and sort it again.
     /// </summary>
     public static void UpdateCredential(NetworkDeviceCredentials credential)
     {
@@ -53,6 +54,7 @@ public static class CredentialListManager
         var conn = DBConn.CreateNew();
         conn.Credentials.Update(ToStoredRow(credential));
         conn.SaveChanges();
+        Credentials[Credentials.IndexOf(credential)] = credential;
     }
 
     public static void RemoveCredential(NetworkDeviceCredentials credential)

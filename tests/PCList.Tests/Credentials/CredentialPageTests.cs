@@ -32,15 +32,19 @@ public sealed class CredentialPageTests : CoreDatabase
         Assert.Equal(["db", "web"], page.FilteredCredentials.Select(c => c.Name));
         Assert.Equal(dpapi, DBConn.CreateNew().Credentials.Single(c => c.Name == "web").Password != "pw1");
 
-        page.SearchText = "lab";
-        var web = Assert.Single(page.FilteredCredentials);
-        var edit = new EditCredentialViewModel(web) { Name = "web2", Password = "pw2" };
+        page.SearchText = "a";
+        var web = page.FilteredCredentials[1];
+        var edit = new EditCredentialViewModel(web) { Name = "archive", Password = "pw2" };
         Assert.Equal(("admin", "LAB", "Other"), (edit.Username, edit.Domain, edit.CredentialType));
         UpdateCredential(Saved(edit).Result!);
+        // An edited credential is sorted and searched again, as an added one is.
+        Assert.Equal(["archive", "db"], page.FilteredCredentials.Select(c => c.Name));
+        UpdateCredential(Saved(new EditCredentialViewModel(page.FilteredCredentials[1]) { Username = "root" }).Result!);
+        Assert.Same(web, Assert.Single(page.FilteredCredentials));
 
         LoadFromDB();
         var stored = Assert.Single(page.FilteredCredentials);
-        Assert.Equal(("web2", "pw2", CredentialTypes.Other), (stored.Name, stored.Password, stored.CredentialType));
+        Assert.Equal(("archive", "pw2", CredentialTypes.Other), (stored.Name, stored.Password, stored.CredentialType));
 
         RemoveCredential(stored);
         Assert.Empty(page.FilteredCredentials);
