@@ -132,9 +132,12 @@ public partial class App : Application
             DBBackup.CreateBackup(SQLBasedSettings.Current.BackupKeepCount);
         Monitoring.ConsentProvider = () => SQLBasedSettings.Current.TelemetryEnabled;
 
-        // The portable licence is read from the settings, the licence state from it, and the
-        // plug-in loader asks the licence state for each plug-in's add-on.
+        // The portable licence is read from the settings and the website licence from its store,
+        // the licence state from both, and the plug-in loader asks the licence state for each
+        // plug-in's add-on. Without a backend (or reaching it) the website licence stays unchecked.
         await PortableLicenseManager.InitializeAsync();
+        try { await drarenix.Tools.Licensing.LicenseService.EnsureValidAsync(); }
+        catch (Exception ex) { Logger.Log($"[License] Website license not checked: {ex.Message}"); }
         await LicenseState.RefreshAsync();
         PluginLoader.LoadAll();
     }

@@ -66,7 +66,7 @@ public static class LicenseState
     /// <summary>
     /// Asynchronously refreshes the license state based on the current license mode and configuration.
     /// </summary>
-    /// <remarks>This method determines the license state by evaluating disabled-licensing, development, and portable
+    /// <remarks>This method determines the license state by evaluating disabled-licensing, development, website and portable
     /// license options, and updates the relevant fields accordingly. Call this method to ensure
     /// that feature access and limits reflect the latest license status; for user-initiated license purchases use
     /// <see cref="RefreshAfterPurchaseAsync"/> so <see cref="LicenseChanged"/> fires.</remarks>
@@ -101,8 +101,9 @@ public static class LicenseState
             return;
         }
 
-        // Reached only when neither override applies, so the portable token is the sole source of
-        // state in normal runs.
+        // Reached only when neither override applies: in normal runs the website licence comes from
+        // LicenseService's state, everything else from the portable token.
+        IsWebsiteLicensed = LicenseService.IsLicensed;
         RefreshFromPortableCache();
     }
 
@@ -121,9 +122,8 @@ public static class LicenseState
         => GrantedAddOnIds.Any(id => id == "*" || string.Equals(id, addOnId, StringComparison.OrdinalIgnoreCase));
 
     /// <summary>
-    /// IsWebsiteLicensed is not touched here and keeps whatever value a previous refresh left. With
-    /// no active token and no subscription, IsDeviceLimitActive is true because both packaged axes
-    /// are false.
+    /// With no active token, no subscription and no website licence, IsDeviceLimitActive is true
+    /// because both packaged axes are false.
     /// </summary>
     private static void RefreshFromPortableCache()
     {

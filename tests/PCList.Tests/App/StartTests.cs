@@ -23,7 +23,7 @@ public sealed class StartTests : CoreDatabase
         Environment.SetEnvironmentVariable("PCLIST_ACC_BASE_URL", null);
         Environment.SetEnvironmentVariable("PCLIST_ACC_API_KEY", null);
         AppControlCenterStubHost.ResetConfiguration();
-        drarenix.Tools.Licensing.LicenseService.Store = null;
+        drarenix.Tools.Licensing.LicenseService.ResetForTests();
         Logger.LogFolder = null;
         return base.DisposeAsync();
     }
