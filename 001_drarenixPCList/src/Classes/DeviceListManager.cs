@@ -114,8 +114,8 @@ public static class DeviceListManager
 			});
 		}
 
-		// The keeper is saved before the merge, because MergeDuplicatesByMac deletes the duplicate
-		// rows through its own context.
+		// The keeper is saved before the merge; MergeDuplicatesByMac deletes the duplicate rows and
+		// saves what it carries into the keeper through its own context.
 		db.SaveChanges();
 
 		// The matched device may have previously been seen under a different name (IP-derived auto-name from
@@ -244,6 +244,7 @@ public static class DeviceListManager
 			var entity = cleanupDb.KnownDevices.Find(dup.DBID);
 			if (entity != null) cleanupDb.KnownDevices.Remove(entity);
 		}
+		cleanupDb.KnownDevices.Update(keeper);
 		cleanupDb.SaveChanges();
 		Monitoring.SendAppEvent("Device.DuplicateMerged",
 			new Dictionary<string, string> { ["count"] = dupes.Count.ToString() });

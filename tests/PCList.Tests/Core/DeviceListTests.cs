@@ -13,22 +13,25 @@ public sealed class DeviceListTests : CoreDatabase
     [Fact]
     public void Devices_are_added_re_detected_by_MAC_with_user_fields_kept_updated_and_removed()
     {
-        Assert.Equal(AddDeviceResult.Success, AddDeviceOrUpdate(Device("pc1", "127.0.1.5", "AA:00:00:00:00:01"), out var pc1));
+        Assert.Equal(AddDeviceResult.Success, AddDeviceOrUpdate(Device("127.0.1.5", "127.0.1.5", "AA:00:00:00:00:01"), out var pc1));
         var firstSeen = pc1.FirstSeen;
         pc1.Description = "reception desk";
         UpdateDevice(pc1);
-        Assert.Equal(AddDeviceResult.Success, AddDeviceOrUpdate(Device("127.0.1.9", "127.0.1.9")));
+        Assert.Equal(AddDeviceResult.Success, AddDeviceOrUpdate(Device("Brother", "127.0.1.9")));
 
-        // A scan finds pc1's MAC at the address of the MAC-less entry: one device remains.
+        // A scan finds pc1's MAC at the address of the MAC-less entry: one device remains, with its name.
         var scanned = Device("127.0.1.9", "127.0.1.9", "AA:00:00:00:00:01");
         Assert.Equal(AddDeviceResult.Updated, AddDeviceOrUpdate(scanned, out var live));
 
         Assert.Same(pc1, live);
         Assert.Same(pc1, Assert.Single(Devices));
         var row = Stored(pc1.DBID);
-        Assert.Equal(("pc1", "127.0.1.9", "reception desk", firstSeen), (row.Name, row.IPAddress, row.Description, row.FirstSeen));
+        Assert.Equal(("Brother", "127.0.1.9", "reception desk", firstSeen), (row.Name, row.IPAddress, row.Description, row.FirstSeen));
         Assert.Equal(1, DBConn.CreateNew().KnownDevices.Count());
         Assert.StartsWith("Re-detected via network scan", DeviceEventLog.GetEntries(pc1.DBID)[0].Message);
+        // A later scan's address-derived name does not replace it.
+        AddDeviceOrUpdate(scanned);
+        Assert.Equal("Brother", Stored(pc1.DBID).Name);
 
         RemoveDevice(pc1);
         Assert.Empty(Devices);
