@@ -87,10 +87,10 @@ public static class AliveCheck
         _roundCts = roundCts;
         try
         {
-            HashSet<int>? groupDeviceIds = ActiveGroupId is int groupId ? DeviceGroupManager.GetDeviceIds(groupId) : null;
+            Func<NetworkDevice, bool>? inGroup = ActiveGroupId is int groupId ? DeviceGroupManager.GetMemberFilter(groupId) : null;
             List<NetworkDevice> devices = [];
             await DeviceListManager.RunOnUIThreadAsync(() => devices = DeviceListManager.Devices
-                .Where(d => !string.IsNullOrWhiteSpace(d.IPAddress) && (groupDeviceIds is null || groupDeviceIds.Contains(d.DBID)))
+                .Where(d => !string.IsNullOrWhiteSpace(d.IPAddress) && (inGroup is null || inGroup(d)))
                 .ToList());
 
             int done = 0;

@@ -180,6 +180,33 @@ namespace drarenix.PCList.Classes
         }
 
         /// <summary>
+        /// Members of a group: its explicit members and, for a rule-based group, the devices its
+        /// rules match, for a network group the devices in its address ranges.
+        /// </summary>
+        public static Func<NetworkDevice, bool> GetMemberFilter(int groupId)
+        {
+            HashSet<int> members = GetDeviceIds(groupId);
+            switch (Groups.FirstOrDefault(g => g.DBID == groupId)?.GroupType)
+            {
+                case DeviceGroupType.RuleBased:
+                    return d => members.Contains(d.DBID) || EvaluateRules(d, groupId);
+                case DeviceGroupType.Network:
+                    var ranges = GetNetworkRanges(groupId)
+                        .Select(r => (Start: ToNumber(r.StartIP), End: ToNumber(r.EndIP)))
+                        .ToList();
+                    return d => members.Contains(d.DBID)
+                        || ToNumber(d.IPAddress) is uint ip && ranges.Any(r => r.Start <= ip && ip <= r.End);
+                default:
+                    return d => members.Contains(d.DBID);
+            }
+        }
+
+        private static uint? ToNumber(string? address) =>
+            System.Net.IPAddress.TryParse(address, out var ip) && ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork
+                ? SubnetMath.ToUInt32(ip)
+                : null;
+
+        /// <summary>
         /// Returns the DNS domain suffix to use for a device.
         /// Checks explicit and rule-based groups in group order.
         /// Returns null if no group with a DNS domain is found.

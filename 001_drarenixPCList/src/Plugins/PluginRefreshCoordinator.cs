@@ -66,8 +66,7 @@ internal static class PluginRefreshCoordinator
         IEnumerable<NetworkDevice> source = DeviceListManager.Devices;
         if (activeGroupId.HasValue)
         {
-            HashSet<int> groupDeviceIds = DeviceGroupManager.GetDeviceIds(activeGroupId.Value);
-            source = source.Where(d => groupDeviceIds.Contains(d.DBID));
+            source = source.Where(DeviceGroupManager.GetMemberFilter(activeGroupId.Value));
         }
 
         // The device snapshot is taken once and shared by every plugin, so all plugins in this

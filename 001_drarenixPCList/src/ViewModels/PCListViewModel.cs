@@ -1,8 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using CommunityToolkit.Mvvm.ComponentModel;
 using drarenix.PCList.Classes;
 using drarenix.PCList.Plugins;
@@ -55,7 +53,8 @@ public partial class PCListViewModel : ObservableObject
 
     private void Refresh()
     {
-        Func<NetworkDevice, bool> inGroup = GroupFilter();
+        Func<NetworkDevice, bool> inGroup = DeviceGroupManager.Groups.Any(g => g.DBID == SelectedGroupId)
+            ? DeviceGroupManager.GetMemberFilter(SelectedGroupId!.Value) : _ => true;
         List<(IDeviceFilter Filter, string Option)> filters = PluginLoader.DeviceFilters
             .Where(f => _filterOptions.TryGetValue(f.FilterId, out var option) && f.Options.Count > 0 && option != f.Options[0])
             .Select(f => (f, _filterOptions[f.FilterId]))
@@ -78,35 +77,6 @@ public partial class PCListViewModel : ObservableObject
         }
         Refreshed?.Invoke();
     }
-
-    /// <summary>
-    /// Members of the selected group: its explicit members and, for a rule-based group, the devices
-    /// its rules match, for a network group the devices in its address ranges.
-    /// </summary>
-    private Func<NetworkDevice, bool> GroupFilter()
-    {
-        DeviceGroup? group = DeviceGroupManager.Groups.FirstOrDefault(g => g.DBID == SelectedGroupId);
-        if (group is null) return _ => true;
-        HashSet<int> members = DeviceGroupManager.GetDeviceIds(group.DBID);
-        switch (group.GroupType)
-        {
-            case DeviceGroupType.RuleBased:
-                return d => members.Contains(d.DBID) || DeviceGroupManager.EvaluateRules(d, group.DBID);
-            case DeviceGroupType.Network:
-                var ranges = DeviceGroupManager.GetNetworkRanges(group.DBID)
-                    .Select(r => (Start: ToNumber(r.StartIP), End: ToNumber(r.EndIP)))
-                    .ToList();
-                return d => members.Contains(d.DBID)
-                    || ToNumber(d.IPAddress) is uint ip && ranges.Any(r => r.Start <= ip && ip <= r.End);
-            default:
-                return d => members.Contains(d.DBID);
-        }
-    }
-
-    private static uint? ToNumber(string? address) =>
-        IPAddress.TryParse(address, out var ip) && ip.AddressFamily == AddressFamily.InterNetwork
-            ? SubnetMath.ToUInt32(ip)
-            : null;
 
     /// <summary>
     /// Scans as the options say. Each device found joins the list (up to the trial limit) and, with

@@ -61,6 +61,14 @@ public sealed class AliveCheckAndScanTests : CoreDatabase
                 await AliveCheck.RunRoundAsync();
                 Assert.Equal(NetworkDeviceStatus.Unknown, web.Status);
                 Assert.Equal(2, rounds);
+
+                // A rule-based group's members are the devices its rules match.
+                var ruled = new DeviceGroup { Name = "web by rule", GroupType = DeviceGroupType.RuleBased };
+                DeviceGroupManager.AddGroup(ruled);
+                DeviceGroupManager.SetRules(ruled.DBID, [new GroupRule { Field = GroupRuleField.Name, Operator = GroupRuleOperator.Equals, Value = "web" }]);
+                AliveCheck.ActiveGroupId = ruled.DBID;
+                await AliveCheck.RunRoundAsync();
+                Assert.Equal(NetworkDeviceStatus.Online, web.Status);
             }
             finally
             {
