@@ -97,6 +97,10 @@ public partial class PCListViewModel : ObservableObject
             }
         }
 
+        // A scan with no DNS server or domain of its own uses the target group's.
+        options.DNSServerOverride ??= target?.DNSServer;
+        options.DNSDomain ??= target?.DNSDomain;
+
         int refused = 0;
         await NetworkScanner.Scan(options, found =>
         {
@@ -109,6 +113,8 @@ public partial class PCListViewModel : ObservableObject
             }
             return live;
         }, progress);
+        // The enrichment may have made devices match the selected tab's rules or ranges.
+        Refresh();
         return refused;
     }
 

@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Text;
 using drarenix.PCList;
 using drarenix.PCList.Classes;
@@ -51,6 +52,22 @@ public sealed class DeviceListPageTests : CoreDatabase
         }
 
         public void Dispose() => _queue.CompleteAdding();
+    }
+
+    /// <summary>A DNS server that answers each reverse (PTR) query with the name "labhost".</summary>
+    private static async Task AnswerPtrAsync(UdpClient server)
+    {
+        while (true)
+        {
+            var query = await server.ReceiveAsync();
+            byte[] q = query.Buffer;
+            int end = 12;
+            while (q[end] != 0) end += q[end] + 1;
+            byte[] name = [7, .. "labhost"u8, 0];
+            byte[] response = [q[0], q[1], 0x81, 0x80, 0, 1, 0, 1, 0, 0, 0, 0, .. q[12..(end + 5)],
+                0xC0, 12, 0, 12, 0, 1, 0, 0, 0, 60, 0, (byte)name.Length, .. name];
+            await server.SendAsync(response, query.RemoteEndPoint);
+        }
     }
 
     private static List<string> Names(PCListViewModel vm) => vm.Devices.Select(d => d.Name).ToList();
@@ -127,6 +144,18 @@ public sealed class DeviceListPageTests : CoreDatabase
         var found = Assert.Single(DeviceListManager.Devices, d => !d.Name.StartsWith("known"));
         Assert.Equal([found.DBID], GetDeviceIds(lab.DBID));
         await ui.RunAsync(() => { vm.SelectedGroupId = lab.DBID; return Task.FromResult(0); });
+        Assert.Equal([found], vm.Devices);
+
+        // A scan with no DNS settings of its own asks the target group's server and names with its
+        // domain; the selected rule-based tab shows the device once the scan ends.
+        (lab.DNSServer, lab.DNSDomain, options.DNSServerOverride) = ("127.0.6.8", "lab.example", null);
+        var named = new DeviceGroup { Name = "Named", GroupType = DeviceGroupType.RuleBased };
+        AddGroup(named);
+        SetRules(named.DBID, [new GroupRule { Field = GroupRuleField.Name, Operator = GroupRuleOperator.StartsWith, Value = "labhost" }]);
+        using var dns = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.6.8"), 53));
+        _ = AnswerPtrAsync(dns);
+        await ui.RunAsync(() => { vm.SelectedGroupId = named.DBID; return vm.ScanAsync(options); });
+        Assert.Equal("labhost.lab.example", found.Name);
         Assert.Equal([found], vm.Devices);
         vm.Cleanup();
     }
