@@ -2,7 +2,9 @@ using drarenix.PCList;
 using drarenix.PCList.Classes;
 using drarenix.PCList.Database;
 using drarenix.PCList.Plugins;
+using drarenix.PCList.ViewModels;
 using drarenix.Tools;
+using PCList.PluginContract;
 using PCList.Tests.Core;
 using PCList.Tests.Tools;
 using Xunit;
@@ -24,6 +26,7 @@ public sealed class StartTests : CoreDatabase
         Environment.SetEnvironmentVariable("PCLIST_ACC_API_KEY", null);
         AppControlCenterStubHost.ResetConfiguration();
         drarenix.Tools.Licensing.LicenseService.Store = null;
+        PluginSettingsManager.Definitions.Clear();
         Logger.LogFolder = null;
         return base.DisposeAsync();
     }
@@ -48,7 +51,8 @@ public sealed class StartTests : CoreDatabase
         Assert.IsType<drarenix.PCList.InstallTokenStore>(InstallTokenProvider.Store);
         SQLBasedSettings.Current.TelemetryEnabled = false;
         Assert.False(Monitoring.ConsentProvider());
-        Assert.Empty(PluginLoader.ContextMenuPlugins);
+        // No plug-in that needs an add-on is licensed (Cherry's is never granted).
+        Assert.DoesNotContain(PluginLoader.ContextMenuPlugins, p => PluginLoader.GetRequiredAddOnId(p) is not null);
         Assert.Empty(PluginLoader.DeviceFilters);
         Assert.True(LicenseState.IsDeviceLimitActive);
         Assert.False(LicenseState.IsPortableLicensed);
@@ -61,5 +65,31 @@ public sealed class StartTests : CoreDatabase
         await App.StartCoreAsync();
         Assert.Equal("pc", Assert.Single(DeviceListManager.Devices).Name);
         Assert.Equal("Office", Assert.Single(DeviceGroupManager.Groups).Name);
+    }
+
+    [Fact]
+    public async Task The_start_lists_PsTools_licensed_and_the_folder_set_on_the_settings_page_reaches_the_plugin()
+    {
+        await App.StartCoreAsync();
+
+        // Loaded from Plugins/PSTools, where the build puts it; it needs no add-on.
+        var plugin = Assert.Single(PluginLoader.ContextMenuPlugins, p => p.Id == "com.drarenix.pclist.pstools");
+        Assert.Equal("PsTools", plugin.DisplayName);
+        Assert.Equal(["System information", "Ping", "Services", "Event log"], plugin.GetSubActions().Select(a => a.DisplayName));
+
+        // As App.InitializePlugins does once the main window is loaded.
+        var host = new PluginHost(null!, null!, (_, _, _) => { }, () => { }, _ => { }, plugin.Id);
+        plugin.Initialize(host);
+        var page = new SettingsViewModel();
+        await page.InitializeAsync();
+        var entry = Assert.Single(page.Plugins, p => p.Id == plugin.Id);
+        Assert.True(entry.IsLicensed);
+        var setting = Assert.Single(entry.Settings);
+        Assert.Equal(("PsToolsPath", CustomPropertyDataType.Text, ""), (setting.Name, setting.DataType, setting.Value));
+
+        setting.Value = "/opt/pstools"; // what the plug-in tab's text box does
+        await page.SaveAsync();
+        PluginSettingsManager.Definitions.Clear(); // as in the next run, before the plug-in registers it again
+        Assert.Equal("/opt/pstools", host.PsToolsPath);
     }
 }

@@ -49,28 +49,16 @@ public sealed class CherryPluginTests : CoreDatabase
     [Fact]
     public void PluginLoader_loads_the_plugin_from_the_Plugins_folder_and_lists_it_as_unlicensed()
     {
-        var folder = Path.Combine(AppContext.BaseDirectory, "Plugins");
-        Directory.CreateDirectory(Path.Combine(folder, "CherryST1506"));
-        File.Copy(typeof(CherryReaderPlugin).Assembly.Location,
-            Path.Combine(folder, "CherryST1506", "PCList.Plugin.CherryST1506.dll"), true);
-        try
-        {
-            PluginLoader.LoadAll();
+        // The build copies it to Plugins/CherryST1506 (PCList.Tests.csproj).
+        PluginLoader.LoadAll();
 
-            var plugin = Assert.Single(PluginLoader.UnlicensedPlugins);
-            Assert.Equal(PluginId, plugin.Id);
-            Assert.NotSame(typeof(CherryReaderPlugin).Assembly, plugin.GetType().Assembly);
-            Assert.Equal("Cherry ST-1506", PluginLoader.GetPluginDisplayName(PluginId));
-            Assert.Empty(PluginLoader.ContextMenuPlugins);
-            Assert.Empty(PluginLoader.BackgroundRefreshPlugins);
-            Assert.Empty(PluginLoader.DeviceFilters);
-        }
-        finally
-        {
-            // On Windows the loaded file stays mapped until the process ends.
-            try { Directory.Delete(folder, true); } catch (UnauthorizedAccessException) { }
-            PluginLoader.LoadAll();
-        }
+        var plugin = Assert.Single(PluginLoader.UnlicensedPlugins);
+        Assert.Equal(PluginId, plugin.Id);
+        Assert.NotSame(typeof(CherryReaderPlugin).Assembly, plugin.GetType().Assembly);
+        Assert.Equal("Cherry ST-1506", PluginLoader.GetPluginDisplayName(PluginId));
+        Assert.DoesNotContain(PluginLoader.ContextMenuPlugins, p => p.Id == PluginId);
+        Assert.Empty(PluginLoader.BackgroundRefreshPlugins);
+        Assert.Empty(PluginLoader.DeviceFilters);
     }
 
     [Fact]
