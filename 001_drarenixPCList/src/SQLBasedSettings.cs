@@ -140,7 +140,7 @@ public partial class SQLBasedSettings : ObservableObject
             Logger.Log("LoadSettings skipped: database not initialized", LogLevel.Debug);
             return;
         }
-        var conn = DBConn.CreateNew();
+        using var conn = DBConn.CreateNew();
         // This replaces the shared instance, so anything still bound to the old object stops
         // seeing changes. The 60-second interval is set here rather than on the field, so it only
         // applies when the database has no row for it.
@@ -225,7 +225,7 @@ public partial class SQLBasedSettings : ObservableObject
     [DynamicDependency(DynamicallyAccessedMemberTypes.PublicProperties, typeof(SQLBasedSettings))]
     public static async Task<bool> SaveSettings()
     {
-        var conn = DBConn.CreateNew();
+        using var conn = DBConn.CreateNew();
         foreach (var p in StorableProperties)
         {
             try

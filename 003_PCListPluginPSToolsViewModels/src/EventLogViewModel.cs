@@ -123,7 +123,7 @@ namespace PCList.Plugin.PSTools.ViewModels
 
         /// <summary>
         /// Parses psloglist.exe CSV output. Expected columns:
-        /// <c>#,Idx,Computer,Type,Category,Time,Event,User,Description</c>
+        /// <c>#,Idx,Source,Type,Category,Time,Event,User,Description</c>
         /// </summary>
         private static List<EventLogEntry> ParsePsLogListOutput(string output)
         {

@@ -26,7 +26,7 @@ public static class CredentialListManager
             return;
         }
         Credentials.Clear();
-        var conn = DBConn.CreateNew();
+        using var conn = DBConn.CreateNew();
         foreach (var credential in conn.Credentials.AsNoTracking().OrderBy(c => c.Name))
         {
             credential.Password = Unprotect(credential.Password);
@@ -36,7 +36,7 @@ public static class CredentialListManager
 
     public static void AddCredential(NetworkDeviceCredentials credential)
     {
-        var conn = DBConn.CreateNew();
+        using var conn = DBConn.CreateNew();
         var row = ToStoredRow(credential);
         conn.Credentials.Add(row);
         conn.SaveChanges();
@@ -51,7 +51,7 @@ public static class CredentialListManager
     public static void UpdateCredential(NetworkDeviceCredentials credential)
     {
         credential.LastChange = DateTime.UtcNow;
-        var conn = DBConn.CreateNew();
+        using var conn = DBConn.CreateNew();
         conn.Credentials.Update(ToStoredRow(credential));
         conn.SaveChanges();
         Credentials[Credentials.IndexOf(credential)] = credential;
@@ -59,7 +59,7 @@ public static class CredentialListManager
 
     public static void RemoveCredential(NetworkDeviceCredentials credential)
     {
-        var conn = DBConn.CreateNew();
+        using var conn = DBConn.CreateNew();
         conn.Credentials.Remove(ToStoredRow(credential));
         conn.SaveChanges();
         Credentials.Remove(credential);

@@ -36,7 +36,7 @@ public static class CustomPropertyManager
             return;
         }
         Definitions.Clear();
-        var conn = DBConn.CreateNew();
+        using var conn = DBConn.CreateNew();
         foreach (var def in conn.CustomPropertyDefinitions
             .AsNoTracking()
             .OrderBy(d => d.SortOrder)
@@ -49,7 +49,7 @@ public static class CustomPropertyManager
         // Appends after the current definitions, e.g. with three loaded the new one gets SortOrder
         // 3.
         def.SortOrder = Definitions.Count;
-        var conn = DBConn.CreateNew();
+        using var conn = DBConn.CreateNew();
         conn.CustomPropertyDefinitions.Add(def);
         conn.SaveChanges();
         Definitions.Add(def);
@@ -57,7 +57,7 @@ public static class CustomPropertyManager
 
     public static void UpdateDefinition(CustomPropertyDefinition def)
     {
-        var conn = DBConn.CreateNew();
+        using var conn = DBConn.CreateNew();
         var existing = Definitions.FirstOrDefault(d => d.DBID == def.DBID);
         if (existing != null)
         {
@@ -85,7 +85,7 @@ public static class CustomPropertyManager
 
     public static void RemoveDefinition(CustomPropertyDefinition def)
     {
-        var conn = DBConn.CreateNew();
+        using var conn = DBConn.CreateNew();
         // Removes the stored values first so no value rows point at a deleted definition; both
         // deletes go in one SaveChanges.
         var values = conn.CustomPropertyValues.Where(v => v.PropertyId == def.DBID).ToList();
@@ -100,7 +100,7 @@ public static class CustomPropertyManager
     /// </summary>
     public static Dictionary<int, string> GetValuesForDevice(int deviceId)
     {
-        var conn = DBConn.CreateNew();
+        using var conn = DBConn.CreateNew();
         return conn.CustomPropertyValues
             .AsNoTracking()
             .Where(v => v.DeviceId == deviceId)
@@ -109,7 +109,7 @@ public static class CustomPropertyManager
 
     public static async System.Threading.Tasks.Task SetValueAsync(int deviceId, int propertyId, string value)
     {
-        var conn = DBConn.CreateNew();
+        using var conn = DBConn.CreateNew();
         // Tracked query, so changing Value alone would already be saved; Update marks every
         // column.
         var existing = await conn.CustomPropertyValues
@@ -135,14 +135,14 @@ public static class CustomPropertyManager
     }
 
     /// <summary>
-    /// Looks up by Name, not DisplayName; returns null both for an unknown name and for a device
-    /// with no value.
+    /// Looks up by Name, not DisplayName, and with a plugin ID only that plugin's property; returns
+    /// null both for an unknown name and for a device with no value.
     /// </summary>
-    public static string? GetValueForDevice(int deviceId, string propertyName)
+    public static string? GetValueForDevice(int deviceId, string propertyName, string? pluginId = null)
     {
-        var def = Definitions.FirstOrDefault(d => d.Name == propertyName);
+        var def = Definitions.FirstOrDefault(d => d.Name == propertyName && (pluginId is null || d.PluginId == pluginId));
         if (def == null) return null;
-        var conn = DBConn.CreateNew();
+        using var conn = DBConn.CreateNew();
         return conn.CustomPropertyValues
             .AsNoTracking()
             .FirstOrDefault(v => v.DeviceId == deviceId && v.PropertyId == def.DBID)?.Value;
@@ -150,7 +150,7 @@ public static class CustomPropertyManager
 
     public static Dictionary<string, string> GetNamedValuesForDevice(int deviceId)
     {
-        var conn = DBConn.CreateNew();
+        using var conn = DBConn.CreateNew();
         var propValues = conn.CustomPropertyValues
             .AsNoTracking()
             .Where(v => v.DeviceId == deviceId)

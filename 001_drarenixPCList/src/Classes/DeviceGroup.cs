@@ -118,7 +118,7 @@ namespace drarenix.PCList.Classes
         public static void RemoveGroup(DeviceGroup group)
         {
             // Delete memberships and rules of the group, then the group itself.
-            var conn = DBConn.CreateNew();
+            using var conn = DBConn.CreateNew();
 
             var memberships = conn.GroupMemberships.Where(m => m.GroupID == group.DBID).ToList();
             conn.GroupMemberships.RemoveRange(memberships);
@@ -138,7 +138,7 @@ namespace drarenix.PCList.Classes
         // Membership
         public static void AddDeviceToGroup(int deviceId, int groupId)
         {
-            var conn = DBConn.CreateNew();
+            using var conn = DBConn.CreateNew();
             // Checks before inserting so that calling this twice for the same pair leaves a single
             // membership row.
             if (!conn.GroupMemberships.Any(m => m.GroupID == groupId && m.DeviceID == deviceId))
@@ -151,7 +151,7 @@ namespace drarenix.PCList.Classes
 
         public static void RemoveDeviceFromGroup(int deviceId, int groupId)
         {
-            var conn = DBConn.CreateNew();
+            using var conn = DBConn.CreateNew();
             var row = conn.GroupMemberships
                 .FirstOrDefault(m => m.GroupID == groupId && m.DeviceID == deviceId);
 
@@ -165,14 +165,14 @@ namespace drarenix.PCList.Classes
 
         public static bool IsDeviceInGroup(int deviceId, int groupId)
         {
-            var conn = DBConn.CreateNew();
+            using var conn = DBConn.CreateNew();
             return conn.GroupMemberships
                 .Any(m => m.GroupID == groupId && m.DeviceID == deviceId);
         }
 
         public static HashSet<int> GetDeviceIds(int groupId)
         {
-            var conn = DBConn.CreateNew();
+            using var conn = DBConn.CreateNew();
             return conn.GroupMemberships
                 .Where(m => m.GroupID == groupId)
                 .Select(m => m.DeviceID)
@@ -264,7 +264,7 @@ namespace drarenix.PCList.Classes
         /// </summary>
         public static List<GroupNetworkRange> GetNetworkRanges(int groupId)
         {
-            var conn = DBConn.CreateNew();
+            using var conn = DBConn.CreateNew();
             return conn.NetworkRanges
                 .Where(r => r.GroupId == groupId)
                 .ToList();
@@ -276,7 +276,7 @@ namespace drarenix.PCList.Classes
         /// </summary>
         private static IEnumerable<DeviceGroup> GetApplicableGroups(NetworkDevice? device, int deviceId)
         {
-            var conn = DBConn.CreateNew();
+            using var conn = DBConn.CreateNew();
 
             // Explicit groups the device is a member of
             var explicitGroupIds = conn.GroupMemberships
@@ -310,7 +310,7 @@ namespace drarenix.PCList.Classes
         {
             // Delete and insert are saved in one SaveChanges, so a failure leaves the previous
             // ranges in place.
-            var conn = DBConn.CreateNew();
+            using var conn = DBConn.CreateNew();
 
             // Remove existing ranges for this group
             var existing = conn.NetworkRanges.Where(r => r.GroupId == groupId).ToList();
@@ -341,7 +341,7 @@ namespace drarenix.PCList.Classes
             // until the next SetRules.
             if (!_rulesCache.TryGetValue(groupId, out var cached))
             {
-                var conn = DBConn.CreateNew();
+                using var conn = DBConn.CreateNew();
                 cached = conn.GroupRules
                     .Where(r => r.GroupId == groupId)
                     .ToList();
@@ -355,7 +355,7 @@ namespace drarenix.PCList.Classes
         /// </summary>
         public static void SetRules(int groupId, IEnumerable<GroupRule> rules)
         {
-            var conn = DBConn.CreateNew();
+            using var conn = DBConn.CreateNew();
 
             // Remove existing rules for this group
             var existing = conn.GroupRules.Where(r => r.GroupId == groupId).ToList();

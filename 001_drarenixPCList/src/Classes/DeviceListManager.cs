@@ -32,14 +32,14 @@ public static class DeviceListManager
 		// thread; the events are dropped until Initialize has been called.
 		CustomPropertyManager.DeviceValuesChanged += (deviceId) =>
 		{
-			var device = Devices.FirstOrDefault(d => d.DBID == deviceId);
-			if (device is null) return;
 			var queue = _uiDispatcher;
 			if (queue is null) return;
-			// The dispatcher is checked again inside the queued work, so a Shutdown that happens
-			// before the work runs skips the refresh.
-			if (queue.HasThreadAccess) RefreshCustomPropertyValues(device);
-			else queue.TryEnqueue(() => { if (_uiDispatcher is not null) RefreshCustomPropertyValues(device); });
+			// The device is looked up on the UI thread, where the list is changed. The dispatcher
+			// is checked again inside the queued work, so a Shutdown that happens before the work
+			// runs skips the refresh.
+			void Refresh() { if (Devices.FirstOrDefault(d => d.DBID == deviceId) is { } device) RefreshCustomPropertyValues(device); }
+			if (queue.HasThreadAccess) Refresh();
+			else queue.TryEnqueue(() => { if (_uiDispatcher is not null) Refresh(); });
 		};
 	}
 
@@ -49,7 +49,8 @@ public static class DeviceListManager
 	/// <summary>
 	/// Runs the action inline when there is no dispatcher or when the caller is already on the UI
 	/// thread. Otherwise the task completes only after the action has run, and it carries any
-	/// exception the action throws.
+	/// exception the action throws; it is cancelled when the dispatcher refuses the work (e.g.
+	/// while shutting down).
 	/// </summary>
 	public static System.Threading.Tasks.Task RunOnUIThreadAsync(Action action)
 	{
@@ -60,11 +61,11 @@ public static class DeviceListManager
 			return System.Threading.Tasks.Task.CompletedTask;
 		}
 		var tcs = new System.Threading.Tasks.TaskCompletionSource();
-		queue.TryEnqueue(() =>
+		if (!queue.TryEnqueue(() =>
 		{
 			try { action(); tcs.SetResult(); }
 			catch (Exception ex) { tcs.SetException(ex); }
-		});
+		})) tcs.SetCanceled();
 		return tcs.Task;
 	}
 
@@ -73,7 +74,7 @@ public static class DeviceListManager
 
 	public static AddDeviceResult AddDeviceOrUpdate(NetworkDevice device, out NetworkDevice liveDevice, string source = "scan")
 	{
-		var db = DBConn.CreateNew();
+		using var db = DBConn.CreateNew();
 
 		// MAC is the primary identity key when available — IP addresses get recycled (DHCP, transient VPN adapters),
 		// so two devices over time can legitimately swap the same IP. Falling back to IP keeps the old behaviour for
@@ -140,7 +141,7 @@ public static class DeviceListManager
 	public static void LoadFromDB()
 	{
 		if (!DBConn.Initialized) { Logger.Log("LoadFromDB skipped: database not initialized", LogLevel.Warn); return; }
-		var db = DBConn.CreateNew();
+		using var db = DBConn.CreateNew();
 		Devices.Clear();
 
 		var valuesByDevice = db.CustomPropertyValues
@@ -219,7 +220,7 @@ public static class DeviceListManager
 			.ToList();
 		if (dupes.Count == 0) return;
 
-		var cleanupDb = DBConn.CreateNew();
+		using var cleanupDb = DBConn.CreateNew();
 		foreach (var dup in dupes)
 		{
 			// Carry over any richer data the dupe had before it gets removed (existing name vs IP auto-name).
@@ -252,7 +253,7 @@ public static class DeviceListManager
 
 	private static void SaveDeviceToDb(NetworkDevice device)
 	{
-		var db = DBConn.CreateNew();
+		using var db = DBConn.CreateNew();
 		db.AddOrUpdate(device);
 		db.SaveChanges();
 	}

@@ -29,7 +29,7 @@ namespace drarenix.PCList.Classes
         {
             // Each call opens a fresh context, so entities loaded here are never tracked by later
             // calls.
-            DBConn db = DBConn.CreateNew();
+            using DBConn db = DBConn.CreateNew();
 
             IQueryable<TEntity> query = _dbSet(db).AsNoTracking();
             if (order != null)
@@ -43,7 +43,7 @@ namespace drarenix.PCList.Classes
 
         public void Add(TEntity entity)
         {
-            DBConn db = DBConn.CreateNew();
+            using DBConn db = DBConn.CreateNew();
             _dbSet(db).Add(entity);
             db.SaveChanges();
 
@@ -54,7 +54,7 @@ namespace drarenix.PCList.Classes
 
         public void Update(TEntity existing)
         {
-            DBConn db = DBConn.CreateNew();
+            using DBConn db = DBConn.CreateNew();
             // Update marks every column modified on a new context; the list already holds this
             // instance, so it needs no change.
             _dbSet(db).Update(existing);
@@ -63,12 +63,12 @@ namespace drarenix.PCList.Classes
 
         public void Remove(TEntity entity)
         {
-            DBConn db = DBConn.CreateNew();
-            // The item leaves the list before the save, so a failing SaveChanges still removes it
-            // from view.
-            _items.Remove(entity);
+            using DBConn db = DBConn.CreateNew();
+            // The item leaves the list only after the save, so a failing SaveChanges keeps it in
+            // view.
             _dbSet(db).Remove(entity);
             db.SaveChanges();
+            _items.Remove(entity);
         }
     }
 }

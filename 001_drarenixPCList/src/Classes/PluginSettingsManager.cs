@@ -24,7 +24,9 @@ namespace drarenix.PCList.Classes
 		{
 			value = string.Empty;
 			// Before the database is initialized, every read falls back to the default.
-			if (!DBConn.Initialized || !SQLBasedSettings.TryGetSetting(DBConn.CreateNew(), Key(pluginId, name), out object? persisted) || persisted == null)
+			if (!DBConn.Initialized) return false;
+			using var conn = DBConn.CreateNew();
+			if (!SQLBasedSettings.TryGetSetting(conn, Key(pluginId, name), out object? persisted) || persisted == null)
 				return false;
 			value = persisted.ToString() ?? string.Empty;
 			return true;
@@ -72,7 +74,7 @@ namespace drarenix.PCList.Classes
 		public static async Task SetValueImmediateAsync(string pluginId, string name, string value)
 		{
 			SetValue(pluginId, name, value);
-			var conn = DBConn.CreateNew();
+			using var conn = DBConn.CreateNew();
 			// The value is stored even when no definition is registered, so a later Register or
 			// GetValue will read it back.
 			await SQLBasedSettings.StoreSetting(conn, Key(pluginId, name), value);
@@ -84,7 +86,7 @@ namespace drarenix.PCList.Classes
 			if (Definitions.Count == 0)
 				return;
 
-			var conn = DBConn.CreateNew();
+			using var conn = DBConn.CreateNew();
 			foreach (var def in Definitions)
 				await SQLBasedSettings.StoreSetting(conn, Key(def.PluginId, def.Name), def.Value);
 			await conn.SaveChangesAsync();

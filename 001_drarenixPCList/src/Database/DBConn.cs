@@ -105,7 +105,7 @@ public class DBConn : DbContext
 
         // Entity with a key that is not stored yet is added; otherwise its values are copied onto
         // the tracked instance, which is then returned.
-        var stored = await FindAsync(typeof(TEntity), primaryKey).ConfigureAwait(false) as TEntity;
+        var stored = await FindAsync(typeof(TEntity), primaryKey as object?[] ?? [primaryKey]).ConfigureAwait(false) as TEntity;
         if (stored is not null)
         {
             Entry(stored).CurrentValues.SetValues(entity);

@@ -154,15 +154,15 @@ internal sealed class PluginHost : IPluginHost
 
     /// <inheritdoc/>
     public string? GetCustomPropertyValue(int deviceId, string propertyName)
-        => CustomPropertyManager.GetValueForDevice(deviceId, propertyName);
+        => CustomPropertyManager.GetValueForDevice(deviceId, propertyName, _pluginId);
 
     /// <inheritdoc/>
     public async Task SetCustomPropertyValueAsync(int deviceId, string propertyName, string? value)
     {
-        // Looks up by name alone, without the plugin ID, so a same-named property from another
-        // plugin may be matched first. An unknown name is ignored without error.
+        // Looks up this plugin's own property, so a same-named property from another plugin is
+        // never matched. An unknown name is ignored without error.
         var def = CustomPropertyManager.Definitions
-            .FirstOrDefault(d => d.Name == propertyName);
+            .FirstOrDefault(d => d.Name == propertyName && d.PluginId == _pluginId);
         if (def == null) return;
 
         await CustomPropertyManager.SetValueAsync(deviceId, def.DBID, value);

@@ -211,9 +211,10 @@ internal static class PluginLoader
                     register(instance);
                 }
             }
-            catch (Exception)
+            catch (Exception exception)
             {
-                // Types that cannot be instantiated are skipped.
+                // Types that cannot be instantiated are skipped, with the reason in the log.
+                Logger.Logexception($"PluginLoader: plugin type {type.FullName} could not be loaded", exception);
             }
         }
     }

@@ -114,7 +114,7 @@ public sealed partial class EditGroupDialog : ContentDialog
 
     private void LoadCustomProperties()
     {
-        var db = DBConn.CreateNew();
+        using var db = DBConn.CreateNew();
         _customProperties = db.CustomPropertyDefinitions
             .OrderBy(p => p.SortOrder)
             .ToList();

@@ -52,6 +52,7 @@ namespace drarenix.PCList.UI
 		}
 
 		private readonly List<SessionEntry> _sessions = [];
+		private readonly SemaphoreSlim _dialogLock = new(1, 1);
 
 		private Windows.Graphics.PointInt32 _lastAppWindowPos;
 		private Windows.Graphics.SizeInt32 _lastAppWindowSize;
@@ -199,11 +200,17 @@ namespace drarenix.PCList.UI
 			catch (Exception ex)
 			{
 				tab.Header = label + " (Error)";
+				// No session holds the tile, so it leaves the grid.
+				TileGrid.Children.Remove(tileWrapper);
 				ShowConnectionError(label, ex.Message);
 			}
 		}
 
-		private void ShowConnectionError(string label, string message)
+		/// <summary>
+		/// WinUI allows one open ContentDialog at a time, so errors of sessions that fail together
+		/// are shown one after another.
+		/// </summary>
+		private async void ShowConnectionError(string label, string message)
 		{
 			var dlg = new ContentDialog
 			{
@@ -212,7 +219,9 @@ namespace drarenix.PCList.UI
 				Content = $"Error opening {label}:\n{message}",
 				CloseButtonText = "OK"
 			};
-			dlg.ShowAsync();
+			await _dialogLock.WaitAsync();
+			try { await dlg.ShowAsync(); }
+			finally { _dialogLock.Release(); }
 		}
 
 		private (Border tileWrapper, Border tilePlaceholder) BuildTileWrapper(string label)

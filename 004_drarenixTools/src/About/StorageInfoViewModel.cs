@@ -220,7 +220,8 @@ public sealed class StorageInfoViewModel : INotifyPropertyChanged
         try
         {
             // This reads private committed bytes of the whole process, not just the managed heap.
-            MemoryUsageText = Process.GetCurrentProcess().PrivateMemorySize64.BytesToHumanReadable();
+            using var process = Process.GetCurrentProcess();
+            MemoryUsageText = process.PrivateMemorySize64.BytesToHumanReadable();
         }
         catch (Exception ex)
         {

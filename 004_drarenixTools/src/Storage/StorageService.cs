@@ -145,6 +145,15 @@ namespace drarenix.Tools.Storage
 
                 (byte[] encryptionKey, byte[] authKey) = StorageCryptography.DeriveKeys(
                     passphrase, state.KdfSalt, state.KdfIterations);
+                // A mistyped passphrase derives other keys; they must not unlock, or later saves
+                // would encrypt with them.
+                if (state.AuthKeyHash == null || !System.Security.Cryptography.CryptographicOperations.FixedTimeEquals(
+                        System.Security.Cryptography.SHA256.HashData(authKey), state.AuthKeyHash))
+                {
+                    PmTelemetry.Track("norraria.storage.resume_result",
+                        PmTelemetry.Props(("outcome", "wrong_passphrase")), "warning");
+                    return false;
+                }
 
                 _ownerId = ownerId;
                 _encryptionKey = encryptionKey;
@@ -486,8 +495,8 @@ namespace drarenix.Tools.Storage
         }
 
         /// <summary>
-        /// Writes the salt, iterations and token to the store, never the derived keys, which stay
-        /// in memory only.
+        /// Writes the salt, iterations, token and a hash of the auth key (which TryResumeAsync checks
+        /// the passphrase against) to the store, never the derived keys, which stay in memory only.
         /// </summary>
         private static async Task PersistAndUnlockAsync(
             IStorageCredentialStore credStore,
@@ -504,6 +513,7 @@ namespace drarenix.Tools.Storage
                 OwnerId = ownerId,
                 KdfSalt = salt,
                 KdfIterations = iterations,
+                AuthKeyHash = System.Security.Cryptography.SHA256.HashData(authKey),
                 StorageToken = login.StorageToken,
                 StorageTokenExpiresAt = login.ExpiresAt
             });

@@ -232,7 +232,7 @@ namespace drarenix.Tools.StoreReview
                 ClaimUrl = result.ClaimUrl;
                 HasExistingReview = true;
                 SubmittedSuccessfully = true;
-                StatusMessage = ShareWithStore && !result.StoreReviewOpened
+                StatusMessage = ShareWithStore && IsStoreShareAvailable && !result.StoreReviewOpened
                     ? "Danke! Deine Bewertung wurde uebermittelt und wird noch geprueft. " +
                       "Der Store-Dialog liess sich nicht oeffnen — du kannst dort spaeter direkt bewerten."
                     : "Danke! Deine Bewertung wurde uebermittelt und wird noch geprueft.";

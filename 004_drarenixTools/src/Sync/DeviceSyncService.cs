@@ -566,9 +566,9 @@ namespace drarenix.Tools.Sync
                 }
                 PmTelemetry.Track("pmtools.sync.poll_changes_result",
                     PmTelemetry.Props(("outcome", "success"), ("change_count", changes.Count.ToString()), ("limit", limit.ToString())));
-                // HasMore is false even when the server returned exactly limit messages; only the
-                // resync path reports more.
-                return new SyncPollResult(changes, HasMore: false);
+                // A full page of limit messages may leave more on the server, so the caller polls
+                // again.
+                return new SyncPollResult(changes, HasMore: result.Messages.Length >= limit);
             }
             catch (Exception ex)
             {

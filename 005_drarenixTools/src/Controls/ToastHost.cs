@@ -52,7 +52,10 @@ public sealed class ToastHost : UserControl
         root.Children.Add(_list);
         Content = root;
 
-        ToastNotificationService.ToastsChanged += OnToastsChanged;
+        // The static event holds the host only while it is loaded, so a host that is gone no longer
+        // rebuilds; one loaded again catches up on the toasts posted meanwhile.
+        Loaded += (_, _) => { ToastNotificationService.ToastsChanged += OnToastsChanged; Rebuild(); };
+        Unloaded += (_, _) => ToastNotificationService.ToastsChanged -= OnToastsChanged;
         ApplyPosition(ToastNotificationService.Position);
     }
 

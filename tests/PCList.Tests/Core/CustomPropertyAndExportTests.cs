@@ -3,6 +3,7 @@ using System.Text;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using drarenix.PCList.Classes;
+using drarenix.PCList.Plugins;
 using PCList.PluginContract;
 using Xunit;
 using static drarenix.PCList.Classes.CustomPropertyManager;
@@ -35,6 +36,21 @@ public sealed class CustomPropertyAndExportTests : CoreDatabase
 
         RemoveDefinition(Definitions[0]);
         Assert.Equal([rack.DBID], GetValuesForDevice(pc.DBID).Keys);
+    }
+
+    [Fact]
+    public async Task A_plugin_writes_and_reads_its_own_property_when_another_plugin_has_one_of_that_name()
+    {
+        var first = new PluginHost(null!, null!, (_, _, _) => { }, () => { }, _ => { }, "first");
+        var second = new PluginHost(null!, null!, (_, _, _) => { }, () => { }, _ => { }, "second");
+        first.RegisterCustomProperty("serial", "Serial", CustomPropertyDataType.Text);
+        second.RegisterCustomProperty("serial", "Serial", CustomPropertyDataType.Text);
+        DeviceListManager.AddDeviceOrUpdate(Device("pc", "127.0.3.2"), out var pc);
+
+        await second.SetCustomPropertyValueAsync(pc.DBID, "serial", "S-2");
+
+        Assert.Equal("S-2", second.GetCustomPropertyValue(pc.DBID, "serial"));
+        Assert.Null(first.GetCustomPropertyValue(pc.DBID, "serial"));
     }
 
     [Fact]

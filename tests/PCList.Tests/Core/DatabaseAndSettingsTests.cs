@@ -23,6 +23,20 @@ public sealed class DatabaseAndSettingsTests : CoreDatabase
     }
 
     [Fact]
+    public async Task AddOrUpdate_finds_a_stored_row_by_its_composite_key()
+    {
+        for (var i = 0; i < 2; i++)
+        {
+            using var db = DBConn.CreateNew();
+            await db.AddOrUpdateAsync(new DeviceGroupMembership { GroupID = 1, DeviceID = 2 });
+            await db.SaveChangesAsync();
+        }
+
+        using var check = DBConn.CreateNew();
+        Assert.Single(check.GroupMemberships);
+    }
+
+    [Fact]
     public async Task Settings_saved_are_loaded_again_with_their_types()
     {
         Assert.Equal(60, SQLBasedSettings.Current.AliveCheckIntervalSeconds);
