@@ -86,11 +86,11 @@ namespace drarenix.Tools.StoreReview
             "Der Store nimmt Bewertungen nur ueber seinen eigenen Dialog entgegen. " +
             "Wir oeffnen ihn nach dem Senden, dort gibst du deine Bewertung noch einmal ein.";
 
-        public string Star1 => Score >= 1 ? "★" : "☆";
-        public string Star2 => Score >= 2 ? "★" : "☆";
-        public string Star3 => Score >= 3 ? "★" : "☆";
-        public string Star4 => Score >= 4 ? "★" : "☆";
-        public string Star5 => Score >= 5 ? "★" : "☆";
+        public string Star1 => Score >= 1 ? FilledStar : EmptyStar;
+        public string Star2 => Score >= 2 ? FilledStar : EmptyStar;
+        public string Star3 => Score >= 3 ? FilledStar : EmptyStar;
+        public string Star4 => Score >= 4 ? FilledStar : EmptyStar;
+        public string Star5 => Score >= 5 ? FilledStar : EmptyStar;
 
         private const string FilledStar = "★";
         private const string EmptyStar = "☆";
