@@ -19,8 +19,7 @@ public sealed class MonitoringBenchmarkSink : IBenchmarkSink {
         if (!context.ShouldSendTelemetry || cancellationToken.IsCancellationRequested)
             return Task.CompletedTask;
 
-        var props = ToTelemetryProperties(sample);
-        Monitoring.SendAppEvent(_eventName, props);
+        Monitoring.SendAppEvent(_eventName, ToTelemetryProperties(sample));
 
         return Task.CompletedTask;
     }
