@@ -121,7 +121,7 @@ internal sealed class GroupTabsController
             Text = "Edit Group",
             Icon = new SymbolIcon(Symbol.Edit)
         };
-        editItem.Click += async (_, _) => await RenameGroupAsync(group);
+        editItem.Click += async (_, _) => await EditGroupAsync(group);
         flyout.Items.Add(editItem);
 
         var deleteItem = new MenuFlyoutItem
@@ -169,14 +169,13 @@ internal sealed class GroupTabsController
         }
     }
 
-    private async Task RenameGroupAsync(DeviceGroup group)
+    private async Task EditGroupAsync(DeviceGroup group)
     {
         var dialog = new EditGroupDialog(group)
         {
             XamlRoot = _xamlRoot()
         };
-        var result = await dialog.ShowAsync();
-        if (result == ContentDialogResult.Primary && dialog.Result is not null)
+        if (await dialog.ShowAsync() == ContentDialogResult.Primary && dialog.Result is not null)
         {
             DeviceGroupManager.UpdateGroup(dialog.Result);
 
@@ -204,8 +203,7 @@ internal sealed class GroupTabsController
             DefaultButton = ContentDialogButton.Close,
             XamlRoot = _xamlRoot()
         };
-        var confirmResult = await confirm.ShowAsync();
-        if (confirmResult != ContentDialogResult.Primary)
+        if (await confirm.ShowAsync() != ContentDialogResult.Primary)
             return;
 
         DeviceGroupManager.RemoveGroup(group);

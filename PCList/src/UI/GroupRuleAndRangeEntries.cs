@@ -55,7 +55,7 @@ internal class NetworkRangeEntry {
     /// <summary>
     /// The range is fixed at construction; DisplayText is recomputed from it on every read.
     /// </summary>
-    public NetworkRangeEntry(GroupNetworkRange r) => Range = r;
+    public NetworkRangeEntry(GroupNetworkRange range) => Range = range;
 
     #endregion
 }
