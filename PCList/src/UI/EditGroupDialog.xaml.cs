@@ -64,8 +64,7 @@ public sealed partial class EditGroupDialog : ContentDialog
             if (existing.GroupType == DeviceGroupType.RuleBased)
             {
                 rbRuleBased.IsChecked = true;
-                var rules = DeviceGroupManager.GetRules(existing.DBID);
-                foreach (var r in rules)
+                foreach (var r in DeviceGroupManager.GetRules(existing.DBID))
                 {
                     // Resolve custom property display name for existing rules
                     string? customPropName = null;

@@ -258,7 +258,7 @@ namespace drarenix.PCList.UI
 			innerGrid.Children.Add(headerGrid);
 			innerGrid.Children.Add(tilePlaceholder);
 
-			var border = new Border
+			var tileWrapper = new Border
 			{
 				BorderBrush = (Brush)Application.Current.Resources["CardStrokeColorDefaultBrush"],
 				BorderThickness = new Thickness(1),
@@ -266,7 +266,6 @@ namespace drarenix.PCList.UI
 				Child = innerGrid
 			};
 
-			Border tileWrapper = border;
 			closeButton.Click += (_, _) => CloseSessionByTile(tileWrapper);
 
 			return (tileWrapper, tilePlaceholder);

@@ -62,9 +62,7 @@ public sealed partial class ScanOptionsDialog : ContentDialog
                 or NetworkInterfaceType.Tunnel)
                 continue;
 
-            var ipProps = adapter.GetIPProperties();
-
-            foreach (var addr in ipProps.UnicastAddresses
+            foreach (var addr in adapter.GetIPProperties().UnicastAddresses
                          .Where(IsUsableIPv4Address))
             {
                 _adapterNetworks.Add(new AdapterNetwork(adapter, addr));

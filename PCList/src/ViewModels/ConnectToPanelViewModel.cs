@@ -86,8 +86,7 @@ public partial class ConnectToPanelViewModel : ObservableObject
 
   private void UpdateCredentialsEnabled()
   {
-    var conn = SelectedConnectionType;
-    IsCredentialsEnabled = conn is not ("HTTP" or "HTTPS");
+    IsCredentialsEnabled = SelectedConnectionType is not ("HTTP" or "HTTPS");
     OnPropertyChanged(nameof(ShowTabViewOption));
     OnPropertyChanged(nameof(ShowResolutionOption));
     OnPropertyChanged(nameof(ShowCustomResolution));

@@ -44,7 +44,7 @@ namespace drarenix.PCList.ViewModels
         /// </summary>
         public void Cleanup() => CredentialListManager.Credentials.CollectionChanged -= OnSourceCollectionChanged;
         /// <summary>
-        /// Refreshes property values related to the source object.
+        /// Rebuilds the filtered list from the credential list and the search text.
         /// </summary>
         private void Refresh()
         {

@@ -14,7 +14,7 @@ using PCListLicenseState = drarenix.PCList.LicenseState;
 namespace PCList.Tests.Settings;
 
 /// <summary>
-/// The settings page's jobs through SettingsViewModel, as the page drives it: InitializeAsync when it
+/// What the settings page does through SettingsViewModel, as the page drives it: InitializeAsync when it
 /// loads, the bound values and commands, SaveAsync when it is left. Dialogs and pickers are handed in.
 /// </summary>
 public sealed class SettingsTests : CoreDatabase
