@@ -89,14 +89,14 @@ internal sealed partial class CherryDeviceInfoWindow : Window
         grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(200) });
         grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-        var lbl = new TextBlock { Text = label, Opacity = 0.7 };
-        Grid.SetColumn(lbl, 0);
+        var labelBlock = new TextBlock { Text = label, Opacity = 0.7 };
+        Grid.SetColumn(labelBlock, 0);
 
-        var val = new TextBlock { Text = value, TextWrapping = TextWrapping.Wrap };
-        Grid.SetColumn(val, 1);
+        var valueBlock = new TextBlock { Text = value, TextWrapping = TextWrapping.Wrap };
+        Grid.SetColumn(valueBlock, 1);
 
-        grid.Children.Add(lbl);
-        grid.Children.Add(val);
+        grid.Children.Add(labelBlock);
+        grid.Children.Add(valueBlock);
         ContentPanel.Children.Add(grid);
     }
 
