@@ -127,9 +127,9 @@ public partial class PsPingViewModel : ObservableObject
                     var eq = trimmed.IndexOf('=');
                     if (eq <= 0) continue;
                     var key = trimmed[..eq].Trim();
-                    var val = trimmed[(eq + 1)..].Trim();
-                    if (string.IsNullOrEmpty(key) || string.IsNullOrEmpty(val)) continue;
-                    stats.Add(new PsPingStatEntry { Key = key, Value = val });
+                    var value = trimmed[(eq + 1)..].Trim();
+                    if (string.IsNullOrEmpty(key) || string.IsNullOrEmpty(value)) continue;
+                    stats.Add(new PsPingStatEntry { Key = key, Value = value });
                 }
             }
         }
