@@ -143,14 +143,14 @@ public partial class ServiceListViewModel : ObservableObject
         if (SelectedService is null) return;
         if (ConfirmActionAsync is not null && !await ConfirmActionAsync(SelectedService, actionLabel)) return;
 
-        var target = SelectedService;
+        var service = SelectedService;
         try
         {
             string output = actionLabel switch
             {
-                "Start" => await PSToolsWrapper.RunPsServiceStart(_target, _psToolsPath, target.ServiceName, ct),
-                "Stop" => await PSToolsWrapper.RunPsServiceStop(_target, _psToolsPath, target.ServiceName, ct),
-                "Restart" => await PSToolsWrapper.RunPsServiceRestart(_target, _psToolsPath, target.ServiceName, ct),
+                "Start" => await PSToolsWrapper.RunPsServiceStart(_target, _psToolsPath, service.ServiceName, ct),
+                "Stop" => await PSToolsWrapper.RunPsServiceStop(_target, _psToolsPath, service.ServiceName, ct),
+                "Restart" => await PSToolsWrapper.RunPsServiceRestart(_target, _psToolsPath, service.ServiceName, ct),
                 _ => string.Empty,
             };
             RawOutput = output;
