@@ -61,7 +61,7 @@ public partial class PsPingViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private async Task RunAsync(System.Threading.CancellationToken ct)
+    private async Task RunAsync(CancellationToken ct)
     {
         IsLoading = true;
         ErrorMessage = null;

@@ -109,7 +109,7 @@ public partial class ServiceListViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private async Task LoadAsync(System.Threading.CancellationToken ct)
+    private async Task LoadAsync(CancellationToken ct)
     {
         IsLoading = true;
         ErrorMessage = null;
@@ -138,7 +138,7 @@ public partial class ServiceListViewModel : ObservableObject
     /// <summary>
     /// Common flow for start/stop/restart: confirm via the view, run the psservice action, then clear selection and reload.
     /// </summary>
-    private async Task RunServiceActionAsync(string actionLabel, System.Threading.CancellationToken ct)
+    private async Task RunServiceActionAsync(string actionLabel, CancellationToken ct)
     {
         if (SelectedService is null) return;
         if (ConfirmActionAsync is not null && !await ConfirmActionAsync(SelectedService, actionLabel)) return;
@@ -174,19 +174,19 @@ public partial class ServiceListViewModel : ObservableObject
            || output.Contains("unable to", StringComparison.OrdinalIgnoreCase);
 
     [RelayCommand(CanExecute = nameof(CanStart))]
-    private Task StartAsync(System.Threading.CancellationToken ct)
+    private Task StartAsync(CancellationToken ct)
         => RunServiceActionAsync("Start", ct);
 
     private bool CanStart() => IsStartEnabled;
 
     [RelayCommand(CanExecute = nameof(CanStop))]
-    private Task StopAsync(System.Threading.CancellationToken ct)
+    private Task StopAsync(CancellationToken ct)
         => RunServiceActionAsync("Stop", ct);
 
     private bool CanStop() => IsStopEnabled;
 
     [RelayCommand(CanExecute = nameof(CanRestart))]
-    private Task RestartAsync(System.Threading.CancellationToken ct)
+    private Task RestartAsync(CancellationToken ct)
         => RunServiceActionAsync("Restart", ct);
 
     private bool CanRestart() => IsRestartEnabled;
