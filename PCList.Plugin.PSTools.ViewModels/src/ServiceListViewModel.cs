@@ -264,8 +264,7 @@ public partial class ServiceListViewModel : ObservableObject
             }
             else if (line.StartsWith("STATE", StringComparison.OrdinalIgnoreCase) && line.Contains(':'))
             {
-                var after = AfterColon(line);
-                state = SecondToken(after);
+                state = SecondToken(AfterColon(line));
                 inState = true;
             }
             else if (inState && line.StartsWith('('))
