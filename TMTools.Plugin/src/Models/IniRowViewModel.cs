@@ -11,7 +11,7 @@ public sealed class IniRowViewModel
     /// True only when at least two cells hold different values; no cells or a single cell gives
     /// false. Comparison uses default string equality, so case or whitespace differences count.
     /// </summary>
-    public bool HasDifference => System.Linq.Enumerable.Count(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(Cells, c => c.Value))) > 1;
+    public bool HasDifference => Cells.Select(c => c.Value).Distinct().Count() > 1;
     public IniRowViewModel(string section, string key, IReadOnlyList<IniCellViewModel> cells)
     { Section = section; Key = key; Cells = cells; }
 }
