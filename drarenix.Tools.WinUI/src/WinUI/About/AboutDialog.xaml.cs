@@ -49,7 +49,7 @@ public sealed partial class AboutDialog : ContentDialog
     /// <summary>The built-in local-storage/database state, auto-refreshed -
     /// but only when the Storage section is shown. Replaced wholesale by
     /// ApplyOptions.</summary>
-    public drarenix.Tools.About.StorageInfoViewModel StorageViewModel { get; private set; }
+    public StorageInfoViewModel StorageViewModel { get; private set; }
         = new(new AboutDialogOptions());
 
     /// <summary>
@@ -70,7 +70,7 @@ public sealed partial class AboutDialog : ContentDialog
             : ElementTheme.Default;
 
         TitleText.Text = options.AppDisplayName;
-        txtVersion.Text = options.VersionText;
+        VersionText.Text = options.VersionText;
 
         // Any load failure gives null, which collapses the image and lets the glyph fallback below
         // take over.
