@@ -9,8 +9,7 @@ namespace drarenix.Tools
         /// Walks up the visual tree and returns the nearest ancestor of type T, skipping the
         /// element itself; returns null when the root is reached with no match.
         /// </summary>
-        public static T? GetParent<
-          T>(this DependencyObject dependencyObject)
+        public static T? GetParent<T>(this DependencyObject dependencyObject)
           where T : DependencyObject
         {
             var parent = VisualTreeHelper.GetParent(dependencyObject);

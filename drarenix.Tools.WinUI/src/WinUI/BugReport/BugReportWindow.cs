@@ -27,8 +27,8 @@ public sealed class BugReportWindowOptions
     public Brush? WindowBackground { get; set; }
     public Brush? CardBackground { get; set; }
     public Brush? CardBorderBrush { get; set; }
-    public System.Nullable<Thickness> CardPadding { get; set; }
-    public System.Nullable<CornerRadius> CardCornerRadius { get; set; }
+    public Thickness? CardPadding { get; set; }
+    public CornerRadius? CardCornerRadius { get; set; }
 
     // Content-level styling
     public Brush? Foreground { get; set; }

@@ -167,7 +167,7 @@ public sealed partial class AppReviewWindow : Window
             appWindow.Resize(new Windows.Graphics.SizeInt32(options.Width, options.Height));
         }
 
-        if (options.TitleBarBackground is null == false)
+        if (options.TitleBarBackground is not null)
         {
             appWindow.TitleBar.BackgroundColor = options.TitleBarBackground;
             appWindow.TitleBar.ButtonBackgroundColor = options.TitleBarBackground;
