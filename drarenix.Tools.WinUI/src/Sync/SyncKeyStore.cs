@@ -102,12 +102,12 @@ namespace drarenix.Tools.Sync
             if (AppControlCenterConfiguration.AppId > 0)
                 return $"app-{AppControlCenterConfiguration.AppId}";
 
-            var s = AppControlCenterConfiguration.EventAppName;
-            if (string.IsNullOrWhiteSpace(s))
-                s = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "default";
+            var name = AppControlCenterConfiguration.EventAppName;
+            if (string.IsNullOrWhiteSpace(name))
+                name = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "default";
             foreach (var ch in Path.GetInvalidFileNameChars())
-                s = s.Replace(ch, '_');
-            return s.Trim().Replace(' ', '_').ToLowerInvariant();
+                name = name.Replace(ch, '_');
+            return name.Trim().Replace(' ', '_').ToLowerInvariant();
         }
     }
 }
