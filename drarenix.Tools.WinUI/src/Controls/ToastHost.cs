@@ -189,8 +189,8 @@ public sealed class ToastHost : UserControl
     }
 
     /// <summary>True when the card already shows this toast's shape (progress vs info, same severity) and its content/progress
-    /// elements were updated in place — skips recreating 4-6 chrome elements per Report/Throttle tick, which matters when a
-    /// progress toast updates many times per second (e.g. a fast DEM/raster download).</summary>
+    /// elements were updated in place — skips recreating 4-6 chrome elements per Report tick, which matters when a
+    /// progress toast updates many times per second (e.g. a fast download).</summary>
     private static bool TryUpdateCardContent(Border card, ToastEntry toast)
     {
         // Content built by BuildCardContent always carries a ToastCardState in its Tag. Any other
@@ -401,7 +401,7 @@ public sealed class ToastHost : UserControl
         // transform set earlier is replaced.
         element.RenderTransform = new TranslateTransform { Y = 20 };
         element.Opacity = 0;
-        var sb = new Storyboard();
+        var storyboard = new Storyboard();
         // Slide from 20 px below to 0 over 220 ms. The fade finishes first, at 180 ms.
         var slide = new DoubleAnimation { From = 20, To = 0, Duration = TimeSpan.FromMilliseconds(220), EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut } };
         Storyboard.SetTarget(slide, element);
@@ -409,9 +409,9 @@ public sealed class ToastHost : UserControl
         var fade = new DoubleAnimation { From = 0, To = 1, Duration = TimeSpan.FromMilliseconds(180) };
         Storyboard.SetTarget(fade, element);
         Storyboard.SetTargetProperty(fade, "Opacity");
-        sb.Children.Add(slide);
-        sb.Children.Add(fade);
-        sb.Begin();
+        storyboard.Children.Add(slide);
+        storyboard.Children.Add(fade);
+        storyboard.Begin();
     }
 
     private void ApplyPosition(ToastPosition pos)

@@ -157,13 +157,13 @@ public sealed partial class BugReportWindow : Window
         // TextBlock is not a Control, so it needs its own branch; the walk still descends into
         // every child, including template parts of TextBoxes and Buttons, so later specific
         // brushes must be applied after this call.
-        if (element is TextBlock tb)
+        if (element is TextBlock textBlock)
         {
-            tb.Foreground = foreground;
+            textBlock.Foreground = foreground;
         }
-        else if (element is Control ctrl)
+        else if (element is Control control)
         {
-            ctrl.Foreground = foreground;
+            control.Foreground = foreground;
         }
 
         int count = VisualTreeHelper.GetChildrenCount(element);
