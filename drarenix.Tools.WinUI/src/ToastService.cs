@@ -1,11 +1,3 @@
-using System.Runtime.CompilerServices;
-using Microsoft.UI.Composition;
-using Microsoft.UI.Xaml;
-using Microsoft.UI.Xaml.Controls;
-using Microsoft.UI.Xaml.Media;
-using Microsoft.UI.Xaml.Media.Animation;
-using drarenix.Tools;
-
 namespace drarenix.Tools;
 
 /// <summary>

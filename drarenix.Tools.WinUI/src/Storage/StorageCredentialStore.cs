@@ -1,5 +1,4 @@
 using System.Text.Json;
-using drarenix.Tools.Storage;
 using Windows.Security.Credentials;
 
 namespace drarenix.Tools.Storage

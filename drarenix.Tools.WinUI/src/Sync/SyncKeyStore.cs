@@ -1,6 +1,4 @@
 using System.Text.Json;
-using drarenix.Tools;
-using drarenix.Tools.Sync;
 using Windows.Security.Credentials;
 
 namespace drarenix.Tools.Sync
