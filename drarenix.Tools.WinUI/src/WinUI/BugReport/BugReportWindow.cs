@@ -27,8 +27,8 @@ public sealed class BugReportWindowOptions
     public Brush? WindowBackground { get; set; }
     public Brush? CardBackground { get; set; }
     public Brush? CardBorderBrush { get; set; }
-    public System.Nullable<Thickness> CardPadding { get; set; }
-    public System.Nullable<CornerRadius> CardCornerRadius { get; set; }
+    public Thickness? CardPadding { get; set; }
+    public CornerRadius? CardCornerRadius { get; set; }
 
     // Content-level styling
     public Brush? Foreground { get; set; }
@@ -157,13 +157,13 @@ public sealed partial class BugReportWindow : Window
         // TextBlock is not a Control, so it needs its own branch; the walk still descends into
         // every child, including template parts of TextBoxes and Buttons, so later specific
         // brushes must be applied after this call.
-        if (element is TextBlock tb)
+        if (element is TextBlock textBlock)
         {
-            tb.Foreground = foreground;
+            textBlock.Foreground = foreground;
         }
-        else if (element is Control ctrl)
+        else if (element is Control control)
         {
-            ctrl.Foreground = foreground;
+            control.Foreground = foreground;
         }
 
         int count = VisualTreeHelper.GetChildrenCount(element);
