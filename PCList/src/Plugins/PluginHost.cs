@@ -216,9 +216,9 @@ internal sealed class PluginHost : IPluginHost
         {
             // Reads the setting saved under the PsTools plugin's ID, so every plugin sees the same
             // path.
-            var v = PluginSettingsManager.GetValue("com.drarenix.pclist.pstools", "PsToolsPath", string.Empty);
+            var path = PluginSettingsManager.GetValue("com.drarenix.pclist.pstools", "PsToolsPath", string.Empty);
             // Yields an empty string rather than null when the setting is missing or empty.
-            return string.IsNullOrEmpty(v) ? string.Empty : v;
+            return string.IsNullOrEmpty(path) ? string.Empty : path;
         }
     }
 }

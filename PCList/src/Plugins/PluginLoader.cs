@@ -174,9 +174,8 @@ internal static class PluginLoader
         // Each entry assembly gets its own PluginLoadContext, created from its path.
         PluginLoadContext ctx = new(dllPath);
         Assembly assembly = ctx.LoadFromAssemblyPath(dllPath);
-        IEnumerable<Type> assemblyTypes = GetLoadableTypes(assembly);
 
-        foreach (Type type in assemblyTypes)
+        foreach (Type type in GetLoadableTypes(assembly))
         {
             if (type is null || type.IsAbstract || type.IsInterface || !type.IsClass)
             {

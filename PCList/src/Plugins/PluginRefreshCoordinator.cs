@@ -92,12 +92,9 @@ internal static class PluginRefreshCoordinator
                 continue;
             }
 
-            // Capture for closure
-            IBackgroundRefreshPlugin capturedPlugin = plugin;
-            string capturedId = pluginId;
-            IPluginHost host = _hostFactory!(capturedId);
+            IPluginHost host = _hostFactory!(pluginId);
 
-            tasks.Add(RunPluginWithTimeoutAsync(capturedPlugin, host, devices, ct));
+            tasks.Add(RunPluginWithTimeoutAsync(plugin, host, devices, ct));
         }
 
         await Task.WhenAll(tasks);
