@@ -119,10 +119,10 @@ namespace drarenix.PCList
     /// <summary>
     /// single navigation menu item data for a module page
     /// </summary>
-    public class NavItemData(Type t, bool b = true, string a = "")
+    public class NavItemData(Type pageType, bool displayHeader = true, string arguments = "")
     {
-        public Type PageType { get; set; } = t;
-        public bool DisplayHeader { get; set; } = b;
-        public string Arguments { get; set; } = a;
+        public Type PageType { get; set; } = pageType;
+        public bool DisplayHeader { get; set; } = displayHeader;
+        public string Arguments { get; set; } = arguments;
     }
 }
