@@ -24,7 +24,7 @@ public class DBConn : DbContext
 
     public static async Task<Version> Setup()
     {
-        string updated = string.Empty;
+        string storedVersion = string.Empty;
         Console.WriteLine("DBPath: " + DBPath);
         if (!Directory.Exists(DBPath)) Directory.CreateDirectory(DBPath);
         try
@@ -41,10 +41,10 @@ public class DBConn : DbContext
             else
             {
                 version = versions.First();
-                updated = version.Value;
-                // Only the stored value changes here; the previous string is kept in updated and
-                // returned to the caller.
-                if (updated != "0.6.5")
+                storedVersion = version.Value;
+                // Only the stored value changes here; the previous string is kept in storedVersion
+                // and returned to the caller.
+                if (storedVersion != "0.6.5")
                 {
                     version.Value = "0.6.5";
                 }
@@ -60,8 +60,8 @@ public class DBConn : DbContext
         }
 
         // An unparsable stored version yields an empty Version rather than an exception.
-        if (string.IsNullOrEmpty(updated)) updated = "0.0.0.0";
-        try { return new Version(updated); } catch { return new Version(); }
+        if (string.IsNullOrEmpty(storedVersion)) storedVersion = "0.0.0.0";
+        try { return new Version(storedVersion); } catch { return new Version(); }
     }
 
     /// <summary>
