@@ -154,15 +154,15 @@ public partial class SQLBasedSettings : ObservableObject
             .ToDictionary(s => s.Name, StringComparer.OrdinalIgnoreCase);
         foreach (var p in StorableProperties)
         {
-            object? obj = null;
+            object? value = null;
             try
             {
                 // A missing or unreadable row leaves the field default in place. A parse or
                 // convert failure is logged for that one property, and loading carries on with the
                 // rest.
-                if (knownSettings.TryGetValue(p.Name, out var dbSetting) && TryReadSettingValue(dbSetting, out obj))
+                if (knownSettings.TryGetValue(p.Name, out var dbSetting) && TryReadSettingValue(dbSetting, out value))
                 {
-                    ApplyLoadedValue(p, obj);
+                    ApplyLoadedValue(p, value);
                 }
             }
             catch (Exception ex)
@@ -172,7 +172,7 @@ public partial class SQLBasedSettings : ObservableObject
         }
     }
 
-    private static void ApplyLoadedValue(PropertyInfo p, object? o)
+    private static void ApplyLoadedValue(PropertyInfo p, object? value)
     {
         // The switch is on the type name. Ints are stored with the Decimal type tag, so they come
         // back as decimal and are converted here, e.g. "60" gives 60m, then 60.
@@ -180,17 +180,17 @@ public partial class SQLBasedSettings : ObservableObject
         {
             case "Double":
                 {
-                    p.SetValue(_settings, Convert.ToDouble(o));
+                    p.SetValue(_settings, Convert.ToDouble(value));
                     break;
                 }
             case "Int32":
                 {
-                    p.SetValue(_settings, Convert.ToInt32(o));
+                    p.SetValue(_settings, Convert.ToInt32(value));
                     break;
                 }
             case "Boolean":
                 {
-                    p.SetValue(_settings, Convert.ToBoolean(o));
+                    p.SetValue(_settings, Convert.ToBoolean(value));
                     break;
                 }
             // DateTime properties are never applied on load, even though they are stored.
@@ -198,27 +198,27 @@ public partial class SQLBasedSettings : ObservableObject
                 break;
             case "AppThemes":
                 {
-                    ApplyEnumValue(p, o);
+                    ApplyEnumValue(p, value);
                     break;
                 }
             default:
                 {
                     if (p.PropertyType.IsEnum)
                     {
-                        ApplyEnumValue(p, o);
+                        ApplyEnumValue(p, value);
                         break;
                     }
-                    p.SetValue(_settings, o);
+                    p.SetValue(_settings, value);
                     break;
                 }
         }
     }
 
-    private static void ApplyEnumValue(PropertyInfo p, object? o)
+    private static void ApplyEnumValue(PropertyInfo p, object? value)
     {
         // Matching ignores case and accepts either the enum name or its number. A value that does
         // not parse leaves the property unchanged.
-        if (o != null && Enum.TryParse(p.PropertyType, o.ToString(), true, out var result))
+        if (value != null && Enum.TryParse(p.PropertyType, value.ToString(), true, out var result))
             p.SetValue(_settings, result);
     }
 
@@ -232,8 +232,7 @@ public partial class SQLBasedSettings : ObservableObject
             {
                 // Current throws here if the database is not initialized. Because that happens
                 // inside the try, each property logs the error and is skipped.
-                var val = p.GetValue(Current);
-                await StoreSetting(conn, p.Name, val);
+                await StoreSetting(conn, p.Name, p.GetValue(Current));
             }
             catch (Exception ex)
             {
@@ -249,9 +248,9 @@ public partial class SQLBasedSettings : ObservableObject
     public static bool TryGetSetting(DBConn conn, string name, out object? value, object? def = null)
     {
         value = def;
-        var tq = conn.Settings.AsNoTracking().Where(s => s.Name == name);
-        if (!tq.Any()) return false;
-        var setting = tq.FirstOrDefault();
+        var query = conn.Settings.AsNoTracking().Where(s => s.Name == name);
+        if (!query.Any()) return false;
+        var setting = query.FirstOrDefault();
         if (setting == null) return false;
         return TryReadSettingValue(setting, out value, def);
     }
@@ -310,8 +309,7 @@ public partial class SQLBasedSettings : ObservableObject
             {
                 try
                 {
-                    var o3 = Convert.ChangeType(value, p.PropertyType);
-                    p.SetValue(Current, o3);
+                    p.SetValue(Current, Convert.ChangeType(value, p.PropertyType));
                 }
                 catch (Exception ex)
                 {
@@ -326,15 +324,15 @@ public partial class SQLBasedSettings : ObservableObject
                 {
                     p.SetValue(Current, default(object));
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    Logger.Logexception("Could not set null value: " + name, ex2);
+                    Logger.Logexception("Could not set null value: " + name, ex);
                 }
             }
         }
-        catch (Exception ex3)
+        catch (Exception ex)
         {
-            Logger.Logexception(name, ex3);
+            Logger.Logexception(name, ex);
         }
     }
 
@@ -347,64 +345,56 @@ public partial class SQLBasedSettings : ObservableObject
 
     public static async Task<bool> StoreSetting(DBConn conn, string name, object? value)
     {
-        DateTime dt = default;
-        bool bv = false;
-        double dd = 0;
-        int di = 0;
-        DBSettingTypes deftype = DBSettingTypes.String;
-        string val = string.Empty;
-        if (value is DateTime)
+        DBSettingTypes type = DBSettingTypes.String;
+        string text = string.Empty;
+        if (value is DateTime dateValue)
         {
-            dt = (DateTime)value;
-            deftype = DBSettingTypes.DateTime;
-            val = dt.ToBinary().ToString();
+            type = DBSettingTypes.DateTime;
+            text = dateValue.ToBinary().ToString();
         }
-        else if (value is bool)
+        else if (value is bool boolValue)
         {
-            bv = (bool)value;
-            deftype = DBSettingTypes.Boolean;
-            val = bv ? "1" : "0";
+            type = DBSettingTypes.Boolean;
+            text = boolValue ? "1" : "0";
         }
-        else if (value is double)
+        else if (value is double doubleValue)
         {
-            dd = (double)value;
-            deftype = DBSettingTypes.Decimal;
+            type = DBSettingTypes.Decimal;
             // The "R" format with the invariant culture round-trips the exact double, and it
             // matches the invariant parse on read.
-            val = dd.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
+            text = doubleValue.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
         }
-        else if (value is int)
+        else if (value is int intValue)
         {
-            di = (int)value;
-            deftype = DBSettingTypes.Decimal;
-            val = di.ToString();
+            type = DBSettingTypes.Decimal;
+            text = intValue.ToString();
         }
         else if (value != null)
         {
             // Enums and other types are stored through ToString(), so enums are saved by name. A
             // null value is stored as an empty string.
-            val = value.ToString() ?? string.Empty;
+            text = value.ToString() ?? string.Empty;
         }
         // This query is tracked, unlike the reads, so the changes made to an existing row below
         // are picked up by the context.
-        var tq = conn.Settings.Where(s => s.Name == name);
-        if (!tq.Any())
+        var query = conn.Settings.Where(s => s.Name == name);
+        if (!query.Any())
         {
-            var t = new DBSetting();
-            t.Type = deftype;
-            t.Name = name;
-            t.Value = val;
-            await conn.AddOrUpdateAsync(t);
+            var newSetting = new DBSetting();
+            newSetting.Type = type;
+            newSetting.Name = name;
+            newSetting.Value = text;
+            await conn.AddOrUpdateAsync(newSetting);
             return true;
         }
-        var setting = tq.FirstOrDefault();
+        var setting = query.FirstOrDefault();
         if (setting == null)
         {
             setting = new DBSetting();
             setting.Name = name;
         }
-        setting.Value = val;
-        setting.Type = deftype;
+        setting.Value = text;
+        setting.Type = type;
         await conn.AddOrUpdateAsync(setting);
         return true;
     }
