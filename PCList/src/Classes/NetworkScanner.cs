@@ -179,7 +179,7 @@ namespace drarenix.PCList.Classes
 						.ToArray();
 				}
 
-				// Phase 1 - detect each address (at most 32 at a time) and surface every reachable host
+				// Detect each address (at most 32 at a time) and surface every reachable host
 				// immediately; the slower per-host enrichment runs independently in the background.
 				using var detectThrottle = new SemaphoreSlim(32);
 				var enrichTasks = new ConcurrentBag<Task>();
@@ -241,8 +241,8 @@ namespace drarenix.PCList.Classes
 					int current = Interlocked.Increment(ref scanned);
 					if (reachable)
 					{
-						int n = Interlocked.Increment(ref found);
-						progress?.Report((current, total, $"Scanning... ({n} found)"));
+						int foundSoFar = Interlocked.Increment(ref found);
+						progress?.Report((current, total, $"Scanning... ({foundSoFar} found)"));
 
 						// Surface the host immediately with what is known now; the background task below
 						// resolves name, MAC and SNMP details and then updates the same entry.
@@ -261,19 +261,14 @@ namespace drarenix.PCList.Classes
 						// that returned entry is the one enriched and saved later.
 						NetworkDevice liveDevice = await UiThreadInvoker.PostAsync(syncContext, () => onDeviceFound(initialDevice));
 
-						// Capture only what the enrichment task needs.
-						var capturedAddr = addr;
-						bool capturedPingOk = pingOk;
-						string? capturedArpMac = detectedArpMac;
-						NetworkDevice capturedLiveDevice = liveDevice;
 						enrichTasks.Add(Task.Run(async () =>
 						{
-							string hostname = await ResolveHostnameAsync(capturedAddr, adapterDnsServers, options.DNSDomain);
-							string? arpMac = capturedArpMac;
+							string hostname = await ResolveHostnameAsync(addr, adapterDnsServers, options.DNSDomain);
+							string? arpMac = detectedArpMac;
 
 							// If ARP is selected but found nothing during detection, retry once.
 							if (string.IsNullOrEmpty(arpMac) && options.Method.HasFlag(ScanMethod.ARP))
-								arpMac = NativeArp.Resolve(capturedAddr);
+								arpMac = NativeArp.Resolve(addr);
 
 							bool arpOk = !string.IsNullOrEmpty(arpMac);
 
@@ -281,7 +276,7 @@ namespace drarenix.PCList.Classes
 							string mac = arpMac ?? string.Empty;
 							if (string.IsNullOrEmpty(mac) && options.Method.HasFlag(ScanMethod.Nbstat))
 							{
-								NbstatResult? nbstat = await DnsResolver.QueryNbstatAsync(capturedAddr, 1500);
+								NbstatResult? nbstat = await DnsResolver.QueryNbstatAsync(addr, 1500);
 								mac = nbstat?.Mac ?? string.Empty;
 							}
 
@@ -290,18 +285,18 @@ namespace drarenix.PCList.Classes
 							bool snmpOk = false;
 							if (options.Method.HasFlag(ScanMethod.Snmp) && !string.IsNullOrWhiteSpace(options.SnmpCommunity))
 							{
-								snmp = await SnmpClient.QueryAsync(capturedAddr, options.SnmpCommunity, 1500);
+								snmp = await SnmpClient.QueryAsync(addr, options.SnmpCommunity, 1500);
 								snmpOk = snmp != null;
 								if (string.IsNullOrEmpty(mac) && !string.IsNullOrEmpty(snmp?.MacAddress))
 									mac = snmp!.MacAddress!;
 							}
 
 							bool httpOk = options.Method.HasFlag(ScanMethod.Http)
-								&& await AliveCheck.CheckHttpAsync(new NetworkDevice { IPAddress = capturedAddr.ToString() });
+								&& await AliveCheck.CheckHttpAsync(new NetworkDevice { IPAddress = addr.ToString() });
 
 							// alive_check_method records which probes currently say the host is up.
 							NetworkDeviceAliveCheck aliveBits = NetworkDeviceAliveCheck.none;
-							if (capturedPingOk) aliveBits |= NetworkDeviceAliveCheck.Ping;
+							if (pingOk) aliveBits |= NetworkDeviceAliveCheck.Ping;
 							if (arpOk) aliveBits |= NetworkDeviceAliveCheck.ARP;
 							if (httpOk) aliveBits |= NetworkDeviceAliveCheck.http;
 							if (snmpOk) aliveBits |= NetworkDeviceAliveCheck.SNMP;
@@ -312,7 +307,7 @@ namespace drarenix.PCList.Classes
 							var device = new NetworkDevice
 							{
 								Name = hostname,
-								IPAddress = capturedAddr.ToString(),
+								IPAddress = addr.ToString(),
 								MACAddress = mac,
 								DeviceType = NetworkDeviceType.Unknown,
 								Status = NetworkDeviceStatus.Online,
@@ -323,14 +318,14 @@ namespace drarenix.PCList.Classes
 							};
 
 							// Update the existing live-list entry by its primary key.
-							device.DBID = capturedLiveDevice.DBID;
+							device.DBID = liveDevice.DBID;
 							await DeviceListManager.UpdateDeviceAsync(device);
 
 							// Identification pass on the live entry, then save it again.
-							await DeviceFingerprinter.FingerprintAsync(capturedLiveDevice, syncContext, snmp?.SysDescr, snmp?.SysObjectId);
+							await DeviceFingerprinter.FingerprintAsync(liveDevice, syncContext, snmp?.SysDescr, snmp?.SysObjectId);
 							// Fingerprinting changes the live entry rather than the freshly built
 							// device, so that entry is saved a second time.
-							await DeviceListManager.UpdateDeviceAsync(capturedLiveDevice);
+							await DeviceListManager.UpdateDeviceAsync(liveDevice);
 						}));
 					}
 					else
