@@ -40,12 +40,11 @@ namespace drarenix.PCList.Classes
             {
                 // Each column's getter keeps its own definition, so a getter reads only the
                 // property it was created for.
-                CustomPropertyDefinition capturedDef = def;
                 columns.Add(new ExportColumn(
-                    string.IsNullOrWhiteSpace(capturedDef.DisplayName)
-                        ? capturedDef.Name
-                        : capturedDef.DisplayName,
-                    d => d.GetCustomPropertyValue(capturedDef.DBID)));
+                    string.IsNullOrWhiteSpace(def.DisplayName)
+                        ? def.Name
+                        : def.DisplayName,
+                    d => d.GetCustomPropertyValue(def.DBID)));
             }
 
             return columns;

@@ -61,9 +61,8 @@ namespace drarenix.PCList.Classes
 
             foreach ((IPAddress address, string mac) in ReadCache())
             {
-                IPAddress ip = address;
                 // When two addresses share a MAC, the last row read wins.
-                result[mac] = ip;
+                result[mac] = address;
             }
 
             return result;
