@@ -24,8 +24,7 @@ public sealed class RdpTabManager
         // Appends the port as "host:port" only when one is given, e.g. "srv01" with 3390 becomes
         // "srv01:3390"; without a port the client's default is used.
         string rdpServer = port.HasValue ? $"{server}:{port}" : server;
-        var w = EnsureWindow();
-        w.AddRdpSession(rdpServer, label, username, password, domain, resolutionWidth, resolutionHeight, clientHostname, useFreeRdpEngine);
+        EnsureWindow().AddRdpSession(rdpServer, label, username, password, domain, resolutionWidth, resolutionHeight, clientHostname, useFreeRdpEngine);
     }
 
     public void AddProcessSession(string label, System.Diagnostics.ProcessStartInfo psi)

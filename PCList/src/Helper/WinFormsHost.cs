@@ -27,11 +27,11 @@ internal static class WinFormsHost
             {
                 Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
                 Application.ThreadException += (_, e) => Logger.Logexception("Unhandled exception on WinForms STA thread", e.Exception);
-                var c = new Control();
+                var invoker = new Control();
                 // Forces the handle to be created on this thread, so BeginInvoke marshals calls
                 // onto it.
-                c.CreateControl();
-                _invoker = c;
+                invoker.CreateControl();
+                _invoker = invoker;
                 ready.Set();
                 Application.Run(new ApplicationContext());
             });
