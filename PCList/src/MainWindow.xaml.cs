@@ -242,12 +242,6 @@ public partial class MainWindow : Window
 			contentFrame.Navigate(typeof(UI.SettingsPage));
 			return;
 		}
-		TextBlock? tb = null;
-		try
-		{
-			tb = args.InvokedItem as TextBlock;
-		}
-		catch { tb = null; }
 
 		// Menu items built in the constructor carry a NavItemData tag; a plain Type tag is also
 		// accepted and navigated to directly.
